@@ -24,7 +24,7 @@ namespace ConsoleAdministratorService.Configuration
         //Filepath to the local written design archive.
         private string                      lastWrittenDesignArchive    = string.Empty;
 
-        private LoginOption                 loginBehavior               = LoginOption.Auto;
+        private LoginOption                 loginBehavior               = LoginOption.AutoLogin;
         private string                      username                    = "cms_client";
 
 #endregion private variables

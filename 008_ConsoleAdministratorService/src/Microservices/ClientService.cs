@@ -160,7 +160,7 @@ namespace ConsoleAdministratorService.Microservices
                             CSoftClient.GetConsoleConnectionState += () =>
                             {
                                 bool consoleIsConnected =
-                                    _clients.Any(c => c.Application == ClientApplication.Console || c.Application == ClientApplication.VisualConnect);
+                                    _clients.Any(c => c.Application == ClientApplication.CSoft || c.Application == ClientApplication.VisualConnect);
 
                                 foreach (var c in _clients)
                                 {
@@ -277,6 +277,6 @@ namespace ConsoleAdministratorService.Microservices
             }
         }
 
-        public void CloseConsoleApplication(object sender, EventArgs e) => SendToClient(ClientApplication.Console, new ShutdownRequest(CsoftRestartBehavior.StopServiceAndExit));
+        public void CloseConsoleApplication(object sender, EventArgs e) => SendToClient(ClientApplication.CSoft, new ShutdownRequest(CsoftRestartBehavior.StopServiceAndExit));
     }
 }

@@ -324,7 +324,7 @@ namespace ConsoleAdministratorService.Microservices
 				List<string> roleList = new List<string>();
 				List<string> usersInSoleRole = new List<string>();
 
-				if (_settings.LaunchSettings.UseCMSDesignManagement && _settings.LaunchSettings.LoginBehavior == LoginOption.RoleAndPIN && GetAtlasConnectionState())
+				if (_settings.LaunchSettings.UseCMSDesignManagement && _settings.LaunchSettings.LoginBehavior == LoginOption.TouchLogin && GetAtlasConnectionState())
 				{
 					// Get RoleList
 					Logger.Debug("Retrieving RoleList from CMS-Atlas..");
@@ -431,7 +431,7 @@ namespace ConsoleAdministratorService.Microservices
 								{
 									Username = loginMessage.Username,
 									AuthorizationToken = loginMessage.AuthorizationToken,
-									AuthorizationTokenType = _settings.LaunchSettings.LoginBehavior == LoginOption.RoleAndPIN
+									AuthorizationTokenType = _settings.LaunchSettings.LoginBehavior == LoginOption.TouchLogin
 															 ? Cyvavex.CAS.Common.Messages.Atlas.LoginMessage.AuthorizationMethod.PIN
 															 : Cyvavex.CAS.Common.Messages.Atlas.LoginMessage.AuthorizationMethod.Password
 								}));
@@ -510,7 +510,7 @@ namespace ConsoleAdministratorService.Microservices
 				// Case 3) File doesn't exist
 				else
 				{
-					Send(new DesignResponse() { Result = DesignResponse.DesignResult.FileNotFound, FileName = designRequest.FileName });
+					Send(new DesignResponse() { Result = DesignResponse.DesignResult.LocalFileDoesNotExist, FileName = designRequest.FileName });
 				}
 			}
 			else if (message is UsersByRoleRequest)
@@ -664,7 +664,7 @@ namespace ConsoleAdministratorService.Microservices
 			// Console application 
 			else if (message is ChangeNetworkSettingsRequest || message is InformationRequest)
 			{
-				Application = ClientApplication.Console;
+				Application = ClientApplication.CSoft;
 			}
 			// Console laucher application 
 			else if (message is LauncherConfigurationRequest || message is LoginMessage || message is DesignRequestMessage)

@@ -21,10 +21,10 @@ namespace Cyvavex.CAS.Common.Messages.Client
 	    public ConsoleConnectionState()
 	    {}
 
-	    public ConsoleConnectionState(bool consoleConnected, ClientApplication application)
+	    public ConsoleConnectionState(bool consoleConnected, ClientApplication csoftClientApplicationType)
 	    {
 	        this.ConsoleConnected = consoleConnected;
-	        this.Application = application;
+	        this.Application = csoftClientApplicationType;
 	    }
 	}
 }

@@ -19,7 +19,8 @@ namespace Cyvavex.CAS.Common.Messages.Client
 			LoginFailure,
 			UserDoesNotHavePermission,
             LocalFileDoesNotExist,
-		    Unspecified
+		    Unspecified,
+		    ErrorAccessFile
 		}
 
 	    [XmlAttribute(AttributeName = "FileName")]

@@ -1,6 +1,6 @@
 using System;
 
-namespace ConsoleAdministratorService.Atlas
+namespace Cyvavex.CAS.Common.Messages.Atlas
 {
     public class AtlasFileInfo
     {
@@ -39,6 +39,7 @@ namespace ConsoleAdministratorService.Atlas
         public int? Id { get; set; }
         public string FileName { get; set; }
         public string DesignName { get; set; }
+        public string FileHash { get; set; }
         public int UploadedUserId { get; set; }
 
         public DateTimeOffset DateUploaded { get; set; }
