@@ -2,6 +2,7 @@
  * Chooses the audio back end for a detected console model: TWB505 gets the BF07 implementation,
  * TWB510 the BF22 one, and any other type yields null, so callers must check for null.
  */
+using System.Diagnostics.CodeAnalysis;
 using NLog;
 using Cyvavex.CAS.Common.Utilities.Definitions;
 

@@ -23,6 +23,7 @@ namespace TIProInterface
 		internal const int API_ERR_NoStringDescriptor = 48;
 		internal const int API_ERR_NoDevicesDetected = 241;
 		internal const int SerialNumberLength = 18;
+		internal const int HIDMAX_SERIALNUMBER_LENGTH = SerialNumberLength;
 
 		/// <summary>
 		/// The class holds only static extern declarations and constants, so a private constructor

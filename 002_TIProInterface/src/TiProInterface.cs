@@ -6,6 +6,7 @@
  */
 using NLog;
 using Cyvavex.CAS.Common.Utilities;
+using Cyvavex.CAS.Common.Utilities.Extensions;
 
 namespace TIProInterface
 {

@@ -463,7 +463,7 @@ namespace FlexeraLicenseWrapper
                     // FeedbackText starts null, and += on a null string yields just the appended
                     // text. Example: 2 features before and 5 after gives "3 features added"; 4
                     // before and 1 after gives "3 features removed".
-                    result.FeedbackText += Math.Abs(job.Features.Count - originalCount).ToString() + " features " + (job.Features.Count > originalCount ? "added" : "removed");
+                    result.FeedbackText += System.Math.Abs(job.Features.Count - originalCount).ToString() + " features " + (job.Features.Count > originalCount ? "added" : "removed");
                     // have to get the RM license after restart
                     CheckoutRemoteManagementLicense();
                     // The remote-management checkout runs before the event fires, so handlers see

@@ -72,6 +72,17 @@ namespace FlexeraLicenseWrapper
             SyncMessage = 18,       //sync message
             SyncAcknowledgement = 19,   //sync acknowledgement
             BufferCapabilityResponse = 22, //Buffer Capability Response
+            ExternalLicense = 4,
+            FeatureError = 5,
+            FeatureRequest = 6,
+            Identity = 7,
+            KeyData = 8,
+            LibrarySettings = 9,
+            LicenseBundle = 10,
+            Ping = 11,
+            Pong = 12,
+            ServerList = 13,
+            ServerListRequest = 20,
         }
 
         /// <summary>
