@@ -2,7 +2,7 @@ using System;
 
 namespace ConsoleAdministratorService
 {
-    class NativeMethods
+    partial class NativeMethods
     {
         const int SW_HIDE = 0;
         const int SW_SHOW = 5;

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using File = System.IO.File;
 using System.Linq;
 using System.Management.Automation;
 using System.Net.NetworkInformation;
@@ -22,6 +23,7 @@ using Cyvavex.CAS.Common.Messages.Tsm;
 using Cyvavex.CAS.Common.Network;
 using Cyvavex.CAS.Common.Utilities;
 using Cyvavex.CAS.Common.Utilities.Definitions;
+using LogoutMessage = Cyvavex.CAS.Common.Messages.Atlas.LogoutMessage;
 using TIProInterface;
 
 namespace ConsoleAdministratorService
@@ -367,12 +369,12 @@ namespace ConsoleAdministratorService
 
         private static void ReadConfiguration()
         {
-            _configuration = ConfigReader.ReadConfiguration(autoUpdate: true);
+            _configuration = ConfigReader.ReadConfiguration(true);
             if (string.IsNullOrEmpty(_configuration.HardwareSettings.NetworkSettings.PrimaryAdapterName))
             {
                 Logger.Debug("PrimaryAdapterName is not set. Finding most likely adapter...");
                 _configuration.HardwareSettings.NetworkSettings.PrimaryAdapterName = NetworkInterfaceUtility.GetMostLikelyPrimaryAdapterName();
-                ConfigWriter.WriteConfiguration(_configuration, logErrorIfUnableToWriteToFile: false);
+                ConfigWriter.WriteConfiguration(_configuration, false);
                 Logger.Debug($"PrimaryAdapterName set to {_configuration.HardwareSettings.NetworkSettings.PrimaryAdapterName}");
             }
 
@@ -503,7 +505,7 @@ namespace ConsoleAdministratorService
                 var tcpWrapper = sender as ClientServiceTcpWrapper;
                 if (tcpWrapper?.Application == ClientApplication.RuntimeManipulationTool)
                 {
-                    tcpWrapper.Send(new InfoMessage(InfoMessage.MessageType.Error, InfoMessage.MessageString.CSoftNotRunning));
+                    tcpWrapper.Send(new InfoMessage(InfoMessage.MessageType.Error, InfoMessage.MessageString.DispatchProcessNotRunning));
                 }
             }
 
@@ -650,12 +652,12 @@ namespace ConsoleAdministratorService
             _clientService?.HandleHardwareKeyPressed(e);
             if (_configuration.HardwareSettings?.LaunchConsoleAdministratorServiceGUIKeyComboEnabled == true)
             {
-                if (e.State == DTMFKeyPressedEventArgs.KeyState.Depressed)
+                if (e.State == DTMFKeyPressedEventArgs.KeyState.Down)
                 {
-                    if ((e.Key == DTMFKeyPressedEventArgs.KeyNumber.One0 &&
-                        _tiproInterface.KeyInterface.GetDTMFKeyState(DTMFKeyPressedEventArgs.KeyNumber.One1) == DTMFKeyPressedEventArgs.KeyState.Depressed) ||
-                        (e.Key == DTMFKeyPressedEventArgs.KeyNumber.One1 &&
-                        _tiproInterface.KeyInterface.GetDTMFKeyState(DTMFKeyPressedEventArgs.KeyNumber.One0) == DTMFKeyPressedEventArgs.KeyState.Depressed))
+                    if ((e.Key == DTMFKeyPressedEventArgs.KeyNumber.Star &&
+                        _tiproInterface.KeyInterface.GetDTMFKeyState(DTMFKeyPressedEventArgs.KeyNumber.Pound) == DTMFKeyPressedEventArgs.KeyState.Down) ||
+                        (e.Key == DTMFKeyPressedEventArgs.KeyNumber.Pound &&
+                        _tiproInterface.KeyInterface.GetDTMFKeyState(DTMFKeyPressedEventArgs.KeyNumber.Star) == DTMFKeyPressedEventArgs.KeyState.Down))
                     {
                         Logger.Info("Open Console Administrator Software key combo detected!");
                         LaunchConsoleAdministratorGUI();
@@ -833,12 +835,12 @@ namespace ConsoleAdministratorService
             var response = new LogResponse();
             switch (e.Type)
             {
-                case LogRequest.LogType.ConsoleAdministratorService:
+                case LogRequest.LogType.CAS:
                     response.Data = _logFileUtility.GetServiceLog();
 
                     break;
 
-                case LogRequest.LogType.ConsoleAdministratorGUI:
+                case LogRequest.LogType.CASGUI:
                     response.Data = _logFileUtility.GetServiceGuiLog();
 
                     break;

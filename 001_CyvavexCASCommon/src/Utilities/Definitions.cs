@@ -56,7 +56,8 @@ namespace Cyvavex.CAS.Common.Utilities.Definitions
         RestartConsole,
         CsoftRuntime,
         CsoftGui,
-        StopServiceAndExit
+        StopServiceAndExit,
+        WaitForEmergencyOcuseCallCompletion
     }
 
     /// <summary>Outcome of a design read or write requested over TSM.</summary>

@@ -89,7 +89,7 @@ namespace Cyvavex.CAS.Common.Utilities
         /// </summary>
         /// <param name="text">Text to surround with quotes</param>
         /// <returns>String with quotes</returns>
-        public static string SurroundWithQuotes(string text)
+        public static string SurroundWithQuotes(this string text)
         {
             string returnText = text;
             // Each end is checked on its own, so "\"abc" gains only a closing quote. A lone quote

@@ -1,4 +1,4 @@
-using Cyvavex.CAS.Common.Extensions;
+using Cyvavex.CAS.Common.ExtensionMethods;
 using Cyvavex.CAS.Common.Network;
 
 namespace ConsoleAdministratorService.Configuration

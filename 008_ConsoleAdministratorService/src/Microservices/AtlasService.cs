@@ -13,6 +13,8 @@ using ConsoleAdministratorService.Network.Atlas;
 
 using Message = Cyvavex.CAS.Common.Messages.Common.MessageBase;
 using DesignResponse = Cyvavex.CAS.Common.Messages.Atlas.DesignResponse;
+using LoginMessage = Cyvavex.CAS.Common.Messages.Atlas.LoginMessage;
+using LogoutMessage = Cyvavex.CAS.Common.Messages.Atlas.LogoutMessage;
 
 namespace ConsoleAdministratorService.Microservices
 {
@@ -266,8 +268,8 @@ namespace ConsoleAdministratorService.Microservices
         private void ProcessLoginResponseMessage(LoginResponse loginMessage)
         {
             Logger.Debug("Received LoginResponse {Result=" + loginMessage.Result + "}");
-            _isLoggedIn = loginMessage.Result == LoginResponse.AtlasLoginStatus.LoginSuccess;
-            _lastLoggedInUsername = loginMessage.Result == LoginResponse.AtlasLoginStatus.LoginSuccess ? _lastLoggedInUsername : "";
+            _isLoggedIn = loginMessage.Result == LoginResponse.AtlasLoginStatus.Success;
+            _lastLoggedInUsername = loginMessage.Result == LoginResponse.AtlasLoginStatus.Success ? _lastLoggedInUsername : "";
 
             SendMessageToConsoleLauncher?.Invoke(this, new MessageEventArgs(loginMessage));
         }

@@ -272,7 +272,7 @@ namespace ConsoleAdministratorService.Microservices
                 client.Send(new HardwareKeyPressedEvent
                 {
                     Key = e.KeyString,
-                    State = e.State == DTMFKeyPressedEventArgs.KeyState.Pressed ? HardwareKeyPressedEvent.KeyState.Pressed : HardwareKeyPressedEvent.KeyState.Released
+                    State = e.State == DTMFKeyPressedEventArgs.KeyState.Down ? HardwareKeyPressedEvent.KeyState.Down : HardwareKeyPressedEvent.KeyState.Up
                 });
             }
         }

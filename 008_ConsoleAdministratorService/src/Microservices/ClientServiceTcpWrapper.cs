@@ -5,6 +5,7 @@ using NLog;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using File = System.IO.File;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -198,12 +199,12 @@ namespace ConsoleAdministratorService.Microservices
 				if (!UtilityManager.IsAdmin())
 				{
 					Logger.Error(" Request denied - Not admin");
-					Send(new InfoMessage(InfoMessage.MessageType.Alert, InfoMessage.MessageString.CSoftAdminPermission));
+					Send(new InfoMessage(InfoMessage.MessageType.Error, InfoMessage.MessageString.AdminError));
 				}
 				else
 				{
 					ChangeNetworkSettingsMessageReceived?.Invoke(this, messageArgs);
-					Send(new InfoMessage(InfoMessage.MessageType.Info, InfoMessage.MessageString.RestartConsoleApplicaiton));
+					Send(new InfoMessage(InfoMessage.MessageType.Information, InfoMessage.MessageString.NetworkSettingsApplied));
 				}
 			}
 			else if (message is InformationRequest)
@@ -264,7 +265,7 @@ namespace ConsoleAdministratorService.Microservices
 				Logger.Info("Processing ResetUsernamePassword");
 				_settings.TsmConnectionSettings.Username = "admin";
 				_settings.TsmConnectionSettings.Password = "admin";
-				Send(new InfoMessage(InfoMessage.MessageType.Info, InfoMessage.MessageString.UsernamePasswordReset));
+				Send(new InfoMessage(InfoMessage.MessageType.Information, InfoMessage.MessageString.TsmCredentialReset));
 				ConfigWriter.WriteConfiguration(_settings);
 			}
 			else if (message is RestartRequest)
@@ -365,12 +366,12 @@ namespace ConsoleAdministratorService.Microservices
 							},
 							FailoverBehavior = (Cyvavex.CAS.Common.Utilities.Definitions.FailoverBehaviorSetting)_settings.LaunchSettings.FailOverBehaviorSetting,
 							LastLaunchedDesign = _settings.LaunchSettings.LastLaunchedFile
-						}
-					},
-					ConnectToCMSAtlas = _settings.CmsConnectionSettings.ConnectToCMS,
-					ConnectedToCMSAtlas = GetAtlasConnectionState(),
-					CSoftVersion = clientMetaData.CSoftVersion,
-					HardwareDeviceType = hardwareDeviceType
+						},
+						ConnectToCMSAtlas = _settings.CmsConnectionSettings.ConnectToCMS,
+						ConnectedToCMSAtlas = GetAtlasConnectionState(),
+						CSoftVersion = clientMetaData.CSoftVersion,
+						HardwareDeviceType = hardwareDeviceType
+					}
 				};
 
 				Logger.Debug("Sending LauncherConfigurationResponse");
@@ -438,7 +439,7 @@ namespace ConsoleAdministratorService.Microservices
 						}
 						else
 						{
-							Send(new LoginResponse(AtlasLoginStatus.CMSConnectionError)); // Send the failover design list ourselves to ensure that we don't send an empty list
+							Send(new LoginResponse(AtlasLoginStatus.ConnectionFailure)); // Send the failover design list ourselves to ensure that we don't send an empty list
 						}
 					}
 					else if (_settings.LaunchSettings.ShowLocalDesigns)
@@ -745,7 +746,7 @@ namespace ConsoleAdministratorService.Microservices
 			// Otherwise both get consumed together, and we are unable to correctly display the Design ListView
 			// Found through testing!
 			LoginResponse loginResponse = messageBase as LoginResponse;
-			if (loginResponse != null && loginResponse.Result == AtlasLoginStatus.CMSConnectionError)
+			if (loginResponse != null && loginResponse.Result == AtlasLoginStatus.ConnectionFailure)
 			{
 				Thread.Sleep(20);
 				SendFailoverDesignList();

@@ -325,7 +325,7 @@ namespace ConsoleAdministratorService.Microservices
                 else
                 {
                     Logger.Info("Unable to set network parameters; Admin rights needed.");
-                    client.Send(new TsmConfigurationMessage(TsmConfigurationMessage.ErrorCode.NetworkingAdminRequired,
+                    client.Send(new TsmConfigurationMessage(TsmConfigurationMessage.ErrorCode.NeedsElevatedPrivileges,
                         0));
                 }
             }

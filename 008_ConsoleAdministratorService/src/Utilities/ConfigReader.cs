@@ -180,7 +180,7 @@ namespace ConsoleAdministratorService.Utilities
         public static void RereadConfiguration(ref CSoftClientSettings settings)
         {
             CSoftClientSettings clientSettings = ConfigReader.ReadConfiguration(saveBackup: false) ?? new CSoftClientSettings();
-            clientSettings.CopyValidParameters(settings, overrideDefaultDesign: false);
+            clientSettings.CopyValidParameters(settings, false);
             settings = clientSettings;
         }
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Xml.Serialization;
 using Cyvavex.CAS.Common.Messages.Tsm.Model;
 using Cyvavex.CAS.Common.Network;
+using NetworkSettings = Cyvavex.CAS.Common.Network.NetworkSettings;
 using Cyvavex.CAS.Common.Utilities.Definitions;
 
 namespace ConsoleAdministratorService.Utilities

@@ -1,8 +1,8 @@
 using System.Security.Principal;
-using TIProInterface.Services;
 using ConsoleAdministratorService.Configuration;
 using ConsoleAdministratorService.Network;
 using Cyvavex.CAS.Common.Network;
+using NetworkSettings = Cyvavex.CAS.Common.Network.NetworkSettings;
 
 namespace ConsoleAdministratorService.Utilities
 {

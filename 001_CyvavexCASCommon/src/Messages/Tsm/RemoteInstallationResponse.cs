@@ -22,6 +22,7 @@ namespace Cyvavex.CAS.Common.Messages.Tsm
             LicenseDoesNotSupportOperation,
             Other,
             InstalledVersionIsHigherThanIncomingVersion,
+            VersionCheckNotSupported,
         }
 
         /// <summary>

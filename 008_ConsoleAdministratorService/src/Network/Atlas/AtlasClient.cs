@@ -7,7 +7,7 @@ using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using ConsoleAdministratorService.Configuration;
-using ConsoleAdministratorService.Microservices.AtlasService;
+using static ConsoleAdministratorService.Microservices.AtlasService;
 using NLog;
 using Cyvavex.CAS.Common.ExtensionMethods;
 using Cyvavex.CAS.Common.Messages.Atlas;

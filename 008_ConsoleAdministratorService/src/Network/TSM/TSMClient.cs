@@ -1,4 +1,5 @@
 using System;
+using Math = System.Math;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -287,13 +288,13 @@ namespace ConsoleAdministratorService.Network.TSM
                             default:
                                 Logger.Info("Received unexpected TSM message type " + tsmDeviceRequest.CommandOption);
                                 Send(new TsmConfigurationMessage(
-                                    TsmConfigurationMessage.ErrorCode.UnexpectedResponseMessage, 0).Data);
+                                    TsmConfigurationMessage.ErrorCode.UnrecognizedMessage, 0).Data);
                                 break;
                         }
                     }
                     else
                     {
-                        Send(new TsmConfigurationMessage(TsmConfigurationMessage.ErrorCode.AuthenticationError, 0).Data);
+                        Send(new TsmConfigurationMessage(TsmConfigurationMessage.ErrorCode.InvalidCredentials, 0).Data);
 
                     }
                 }
@@ -354,12 +355,12 @@ namespace ConsoleAdministratorService.Network.TSM
                         else
                         {
                             Send(new RemoteInstallationResponse(
-                                RemoteInstallationResponse.InstallationErrorCode.BadAuthorization));
+                                RemoteInstallationResponse.InstallationErrorCode.AuthError));
                         }
                     }
                     else
                     {
-                        Send(new RemoteInstallationResponse(RemoteInstallationResponse.InstallationErrorCode.Unsupported));
+                        Send(new RemoteInstallationResponse(RemoteInstallationResponse.InstallationErrorCode.LicenseDoesNotSupportOperation));
 
                     }
                 }
@@ -440,7 +441,7 @@ namespace ConsoleAdministratorService.Network.TSM
                 }
                 else
                 {
-                    Send(new TsmConfigurationMessage(TsmConfigurationMessage.ErrorCode.UnexpectedResponseMessage, 0).Data);
+                    Send(new TsmConfigurationMessage(TsmConfigurationMessage.ErrorCode.UnrecognizedMessage, 0).Data);
                 }
             }
         }
@@ -531,13 +532,13 @@ namespace ConsoleAdministratorService.Network.TSM
                 {
                     Logger.Info("Proceeding with file transfer. Sending OK");
                     _expectedRemainingFirmwareDataLength = remoteInstallRequest.Length;
-                    Send(new RemoteInstallationResponse(RemoteInstallationResponse.InstallationErrorCode.OK));
+                    Send(new RemoteInstallationResponse(RemoteInstallationResponse.InstallationErrorCode.Ok));
                 }
                 else if (eventArgs.Result == TsmWriteFirmwareMessageReceivedEventArgs.FirmwareFileCheckResult.CancelFileAlreadyExists)
                 {
                     Logger.Info("File transfer cancelled - file already exists.");
                     _expectedRemainingFirmwareDataLength = 0;
-                    Send(new RemoteInstallationResponse(RemoteInstallationResponse.InstallationErrorCode.FileAlreadyExists));
+                    Send(new RemoteInstallationResponse(RemoteInstallationResponse.InstallationErrorCode.FileExists));
                     LaunchInstaller?.Invoke(this, eventArgs);
                 }
                 else if (eventArgs.Result ==
@@ -547,13 +548,13 @@ namespace ConsoleAdministratorService.Network.TSM
                     Logger.Info("File transfer cancelled. Incoming version is older than installed version");
                     _expectedRemainingFirmwareDataLength = 0;
                     Send(new RemoteInstallationResponse(RemoteInstallationResponse.InstallationErrorCode
-                        .UpgradeFileRevisionOlderThanInstalled));
+                        .InstalledVersionIsHigherThanIncomingVersion));
                 }
             }
             else
             {
                 _expectedRemainingFirmwareDataLength = 0;
-                Send(new RemoteInstallationResponse(RemoteInstallationResponse.InstallationErrorCode.FileSaveFailure));
+                Send(new RemoteInstallationResponse(RemoteInstallationResponse.InstallationErrorCode.Other));
             }
         }
 
@@ -588,7 +589,7 @@ namespace ConsoleAdministratorService.Network.TSM
 
             Send(new CapabilityRequest
             {
-                Error = (operationResult.Error == FlexeraLicenseWrapper.OperationResult.ErrorType.OperationSuccessful) ? CapabilityRequest.CapabilityRequestResult.Success : CapabilityRequest.CapabilityRequestResult.Failed,
+                Error = (operationResult.Error == FlexeraLicenseWrapper.OperationResult.ErrorType.Success) ? CapabilityRequest.CapabilityRequestResult.Success : CapabilityRequest.CapabilityRequestResult.FailureForSomeReason,
                 FeedbackText = operationResult.FeedbackText,
                 Data = operationResult.Data
             });
@@ -601,7 +602,7 @@ namespace ConsoleAdministratorService.Network.TSM
 
             Send(new ProcessCapabilityResponseResponse
             {
-                Error = (operationResult.Error == FlexeraLicenseWrapper.OperationResult.ErrorType.OperationSuccessful) ? ProcessCapabilityResponseResponse.CapabilityResponseResult.Success : ProcessCapabilityResponseResponse.CapabilityResponseResult.Failed,
+                Error = (operationResult.Error == FlexeraLicenseWrapper.OperationResult.ErrorType.Success) ? ProcessCapabilityResponseResponse.CapabilityResponseResult.Success : ProcessCapabilityResponseResponse.CapabilityResponseResult.FailureForSomeReason,
                 ErrorText = operationResult.FeedbackText
             });
         }

@@ -16,7 +16,7 @@ namespace ConsoleAdministratorService.Network.TSM
 		private readonly TsmConnectionSettings _config;
 		private readonly NetworkSettings _networkConfig;
 		private UdpClient _socket;
-		public delegate Definitions.DeviceType GetDeviceTypeDelegate();
+		public delegate Cyvavex.CAS.Common.Utilities.Definitions.DeviceType GetDeviceTypeDelegate();
 		public GetDeviceTypeDelegate GetDeviceLicense = null;
 		internal delegate string GetPositionNameDelegate();
 		internal GetPositionNameDelegate GetPositionName { get; set; }

@@ -1,4 +1,4 @@
-using ConsoleAdministratorService.Microservices.TSMService;
+using static ConsoleAdministratorService.Microservices.TSMService;
 using ConsoleAdministratorService.Security;
 using ConsoleAdministratorService.Utilities;
 using NLog;
@@ -12,7 +12,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using TSMClient;
+using static ConsoleAdministratorService.Network.TSM.TSMClient;
 using ConsoleAdministratorService.Configuration;
 using Cyvavex.CAS.Common.Messages.Common;
 using Cyvavex.CAS.Common.Messages.Tsm;
@@ -23,7 +23,7 @@ namespace ConsoleAdministratorService.Network.TSM
 	internal class TSMServer
 	{
 		internal TcpSocketManager _tcpInterfacer;
-		private readonly List<TSMClient.TSMClient> _clients = new List<TSMClient.TSMClient>(2);
+		private readonly List<TSMClient> _clients = new List<TSMClient>(2);
 		private readonly UtilityManager _utility;
 		private readonly CSoftClientSettings _settings;
 		private X509Certificate _certificate;
@@ -140,7 +140,7 @@ namespace ConsoleAdministratorService.Network.TSM
 								continue;
 							}
 
-							var newClient = new TSMClient.TSMClient(Logger, _utility, _settings, client);
+							var newClient = new TSMClient(Logger, _utility, _settings, client);
 							newClient.LicenseSupportsRemoteManagement = LicenseSupportsRemoteManagement;
 							newClient.GetNetworkInterfaces = GetNetworkInfo;
 							newClient.GetAudioSettings = GetAudioSettings;
