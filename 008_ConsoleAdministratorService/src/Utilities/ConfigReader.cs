@@ -11,7 +11,7 @@ namespace ConsoleAdministratorService.Utilities
     public class ConfigReader
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
-        private static readonly string _configPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Cyvavex Communications\C-Soft\Settings\";
+        private static readonly string _configPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Cyvavex Communications", "C-Soft", "Settings") + Path.DirectorySeparatorChar;
         private static readonly string _configFilename = @"ClientSettings.xml";
         private static readonly string _dpFileName = @"ClientPasswords.dat";
         private static readonly string _lastConfigPath = Path.Combine(_configPath, "ClientSettings.last.xml");

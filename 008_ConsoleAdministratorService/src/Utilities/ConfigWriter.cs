@@ -11,7 +11,7 @@ namespace ConsoleAdministratorService.Utilities
     public class ConfigWriter
     {
         private static readonly NLog.Logger Logger = NLog.LogManager.GetCurrentClassLogger();
-        private static readonly string _configPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Cyvavex Communications\C-Soft\Settings\";
+        private static readonly string _configPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Cyvavex Communications", "C-Soft", "Settings") + Path.DirectorySeparatorChar;
         private static readonly string _configFilename = @"ClientSettings.xml";
         private static readonly string _dpFileName = @"ClientPasswords.dat";
         private static readonly byte[] _entropy = Encoding.ASCII.GetBytes("ENTROPY_PLACEHOLDER");
