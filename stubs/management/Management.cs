@@ -37,10 +37,8 @@ namespace System.Management
 
     public class PropertyDataCollection
     {
-        private readonly Dictionary<string, PropertyData> _properties = new Dictionary<string, PropertyData>();
-
-        public PropertyData this[string propertyName] =>
-            _properties.TryGetValue(propertyName, out var data) ? data : _properties[propertyName] = new PropertyData();
+        /// <summary>No provider fills properties here, so each one reads as unset.</summary>
+        public PropertyData this[string propertyName] => new PropertyData();
     }
 
     public class ManagementBaseObject

@@ -11,8 +11,9 @@ namespace ConsoleAdministratorService.Utilities
     /// </summary>
     public class DesignFileManager : FileManager
     {
-        private static readonly string DataDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Cyvavex Communications", "C-Soft", "DesignData");
-        private static readonly string ArchiveDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Cyvavex Communications", "C-Soft", "Designs");
+        private static readonly string Root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Cyvavex Communications", "C-Soft");
+        private static readonly string DataDirectory = Path.Combine(Root, "DesignData");
+        private static readonly string ArchiveDirectory = Path.Combine(Root, "Designs");
         private static readonly string ExtractDirectory = Path.Combine(ArchiveDirectory, "Extract");
 
         public DesignFileManager(string fileName)
