@@ -13,11 +13,9 @@ using System.Windows;
 using Cyvavex.CAS.Client;
 using Cyvavex.CAS.Common.Messages.Client;
 using Cyvavex.CAS.Common.Messages.Common;
-using Cyvavex.CAS.Common.Utilities.Helpers;
 using NLog;
 using GalaSoft.MvvmLight.Messaging;
 using Console_Launcher_App.ViewModel;
-using Cyvavex.CAS.Client.Security;
 using Cyvavex.CAS.Common.Utilities.Definitions;
 using Cyvavex.CAS.Common.Messages.Client.Model;
 
@@ -38,7 +36,7 @@ namespace Console_Launcher_App.Services
         private readonly ServiceClient client;
 
         /// <summary>
-        /// Raised only for the Connected and Disconnected socket states, with true and false; other
+        /// Raised only for the CONNECTED and REMOTE_CLOSED socket states, with true and false; other
         /// states raise nothing.
         /// </summary>
         public event EventHandler<ClientConnectionStateChangedEventArgs> ClientConnectionStateChanged;
@@ -115,11 +113,11 @@ namespace Console_Launcher_App.Services
         {
             logger.Warn("Socket State Changed to {0}", e.ToString());
 
-            if (e == ClientConnectionState.Connected)
+            if (e == ClientConnectionState.CONNECTED)
             {
                 Application.Current.Dispatcher.Invoke(() => { ClientConnectionStateChanged?.Invoke(this, new ClientConnectionStateChangedEventArgs(true)); });
             }
-            else if (e == ClientConnectionState.Disconnected)
+            else if (e == ClientConnectionState.REMOTE_CLOSED)
             {
                 Application.Current.Dispatcher.Invoke(() => { ClientConnectionStateChanged?.Invoke(this, new ClientConnectionStateChangedEventArgs(false)); });
             }
@@ -305,7 +303,7 @@ namespace Console_Launcher_App.Services
             // Asks the service to report Atlas connection state changes to this client.
             client.Send(new ConnectionStateSubscriptionRequest()
             {
-                Target = ConnectionStateSubscriptionTarget.ATLAS
+                Target = ConnectionStateSubscriptionTarget.Atlas
             });
         }
 

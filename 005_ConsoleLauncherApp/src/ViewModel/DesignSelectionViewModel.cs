@@ -88,9 +88,9 @@ namespace Console_Launcher_App.ViewModel
             this.selectedDesignFile = this.designFileModels.FirstOrDefault();
             this.AllowBrowse = settings.ShowLocalDesigns;
             // The back button returns to the login window, so it is hidden under
-            // LoginOption.NoLogin and visible for every other option; Hidden still reserves its
+            // LoginOption.None and visible for every other option; Hidden still reserves its
             // layout space.
-            if (this._launcherSettings.CMSLaunchSettings.Login == LoginOption.NoLogin)
+            if (this._launcherSettings.CMSLaunchSettings.Login == LoginOption.None)
             {
                 this._backButtonVisibility = Visibility.Hidden;
             }

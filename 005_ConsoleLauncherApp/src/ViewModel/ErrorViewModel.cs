@@ -7,7 +7,6 @@
  * registered for those messages decides what happens next.
  */
 using Console_Launcher_App.Converters;
-using Console_Launcher_App.Properties;
 using Console_Launcher_App.ViewModel.Messages;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;

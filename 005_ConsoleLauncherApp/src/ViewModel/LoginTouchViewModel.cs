@@ -7,11 +7,9 @@
  * default messenger, and key-down events from the hardware keypad. Login, options and close only
  * pass the current values on to the client service or the messenger.
  */
-using Console_Launcher_App.Constants;
 using Console_Launcher_App.Converters;
 using Console_Launcher_App.Models;
 using Console_Launcher_App.Services;
-using Console_Launcher_App.View;
 using Console_Launcher_App.ViewModel.Messages;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
@@ -20,16 +18,13 @@ using GalaSoft.MvvmLight.Views;
 using NLog;
 using Cyvavex.CAS.Common;
 using Cyvavex.CAS.Common.Messages.Client.Model;
-using Cyvavex.CAS.Common.Utilities.DebugHelper;
 using Cyvavex.CAS.Common.Utilities.Definitions;
-using Cyvavex.CAS.Common.Utilities.Helper;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Console_Launcher_App.Properties;
 
 namespace Console_Launcher_App.ViewModel
 {
@@ -122,7 +117,7 @@ namespace Console_Launcher_App.ViewModel
         private void OnHardwareKeyPressed(object sender, HardwareKeyEventArgs e)
         {
             // Only DOWN events count, so one press and its release change the PIN once.
-            if (e.State == KeyPressedState.DOWN) { PIN = OnKeyPressed(e.Key, PIN); }
+            if (e.State == HardwareKeyEventArgs.KeyState.Down) { PIN = OnKeyPressed(e.Key, PIN); }
         }
 
         //method to handle key pressed from hardware keypad.  Not all keys are valid here.

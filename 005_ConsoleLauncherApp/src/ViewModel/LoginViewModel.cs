@@ -9,18 +9,14 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using NLog;
-using Console_Launcher_App.Constants;
 using Console_Launcher_App.Converters;
 using Console_Launcher_App.Models;
 using Console_Launcher_App.Services;
-using Console_Launcher_App.View;
 using Console_Launcher_App.ViewModel.Messages;
 using Cyvavex.CAS.Common.Messages.Client.Model;
 using Cyvavex.CAS.Common.Utilities.Definitions;
-using Cyvavex.CAS.Common.Utilities.Helper;
 using System;
 using System.Windows;
-using Console_Launcher_App.Properties;
 
 namespace Console_Launcher_App.ViewModel
 {

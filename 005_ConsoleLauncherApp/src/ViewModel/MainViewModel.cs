@@ -23,7 +23,6 @@ using Cyvavex.CAS.Common.Messages.Common;
 using Cyvavex.CAS.Common.Utilities.Definitions;
 using System.Timers;
 using System.IO;
-using Cyvavex.CAS.Common.Messages.Common.Model;
 using Console_Launcher_App.Models;
 
 namespace Console_Launcher_App.ViewModel
@@ -178,7 +177,7 @@ namespace Console_Launcher_App.ViewModel
                     break;
                 case LoginOption.AutoLogin:
 
-                    if (_settings.HardwareDeviceType == HardwareDeviceType.None)
+                    if (_settings.HardwareDeviceType == HardwareDeviceType.Unknown)
                     {
                         // Make the program close - autologin requires an attached piece of hardware
                         ShutDownApplication();
@@ -314,13 +313,13 @@ namespace Console_Launcher_App.ViewModel
                         case FailoverBehaviorSetting.Invalid:
                             return;
 
-                        case FailoverBehaviorSetting.DisplayCachedOptions:
+                        case FailoverBehaviorSetting.FailOverToLast:
                             // Just fall through - this special failover action can get all info 
                             // it needs to continue from the settings received. No need for a 
                             // message to get a design list.
                             return;
 
-                        case FailoverBehaviorSetting.DisplayLocalOptions:
+                        case FailoverBehaviorSetting.FailOverToRecent:
                             // nothing to do, continue on to design list that does something based on whether we're connected to atlas or not
                             break;
                     }
@@ -331,7 +330,7 @@ namespace Console_Launcher_App.ViewModel
 
         private void _casClient_ConnectionStateUpdateReceived(object sender, ConnectionStateUpdateEventArgs e)
         {
-            if (e.Target == ConnectionStateSubscriptionTarget.CasAtlas)
+            if (e.Target == ConnectionStateSubscriptionTarget.Atlas)
             {
                 var isConnectedToAtlas = (e.State == ConnectionState.Connected) ? true : false;
 
@@ -372,7 +371,7 @@ namespace Console_Launcher_App.ViewModel
                         _windowService.CloseTouchLoginWindow();
                     }
                     break;
-                case LoginResponse.AtlasLoginStatus.AccessDenied:
+                case LoginResponse.AtlasLoginStatus.InvalidCredentials:
                     // With AutoLogin the message also tells the user to contact an administrator.
                     if (_settings.CMSLaunchSettings.Login == LoginOption.AutoLogin)
                     {
@@ -383,7 +382,7 @@ namespace Console_Launcher_App.ViewModel
                         ShowErrorWindow("Error: Invalid credentials");
                     }
                     break;
-                case LoginResponse.AtlasLoginStatus.ExceededClientLicenseCount:
+                case LoginResponse.AtlasLoginStatus.LicenseClientCountExceeded:
                     if (_settings.CMSLaunchSettings.Login == LoginOption.AutoLogin)
                     {
                         ShowErrorWindow("Unable to log in: Licensed Client count exceeeded.");
@@ -393,8 +392,8 @@ namespace Console_Launcher_App.ViewModel
                         ShowErrorWindow("Error: CMS Licensed Client count exceeded");
                     }
                     break;
-                // MasterCMSFailure and any other result open no window.
-                case LoginResponse.AtlasLoginStatus.MasterCMSFailure:
+                // ConnectionFailure and any other result open no window.
+                case LoginResponse.AtlasLoginStatus.ConnectionFailure:
                     break;
                 default:
                     break;
@@ -457,19 +456,19 @@ namespace Console_Launcher_App.ViewModel
                 }
                 else // Not Connected to CMS
                 {
-                    // Example: DisplayCachedOptions with local designs gives "Unable to connect to
+                    // Example: FailOverToLast with local designs gives "Unable to connect to
                     // CMS. Showing last launched and local file(s)", while Invalid adds nothing.
                     // The non-empty text puts the window into its error state.
                     string message = "Unable to connect to CMS.";
 
-                    if (_settings.CMSLaunchSettings.FailoverBehavior == FailoverBehaviorSetting.DisplayCachedOptions)
+                    if (_settings.CMSLaunchSettings.FailoverBehavior == FailoverBehaviorSetting.FailOverToLast)
                     {
                         message += " Showing last launched";
                         if (_settings.ShowLocalDesigns)
                             message += " and local";
                         message += " file(s)";
                     }
-                    else if (_settings.CMSLaunchSettings.FailoverBehavior == FailoverBehaviorSetting.DisplayLocalOptions)
+                    else if (_settings.CMSLaunchSettings.FailoverBehavior == FailoverBehaviorSetting.FailOverToRecent)
                     {
                         message += " Showing local files";
                     }
@@ -510,7 +509,7 @@ namespace Console_Launcher_App.ViewModel
                 var viewModel = new ConnectionErrorViewModel(
                     FileSystemService.IsTiproInstalled()
                         ? HardwareDeviceType.Tipro
-                        : HardwareDeviceType.None, message);
+                        : HardwareDeviceType.Unknown, message);
 
             _windowService.OpenConnectionErrorWindow(viewModel);
             }
