@@ -8,6 +8,15 @@ namespace ConsoleAdministratorService.Network
     {
         public static void SetSocketKeepAlive(Socket s)
         {
+            if (!OperatingSystem.IsWindows())
+            {
+                // The keep-alive control code below is Windows-only; elsewhere the same times (in
+                // seconds) are set as socket options.
+                s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
+                s.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.TcpKeepAliveTime, 5);
+                s.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.TcpKeepAliveInterval, 1);
+                return;
+            }
             uint dummy = 0;
             // use these values to make the keep alive message at which it will force a timeout
             byte[] inOptionValues = new byte[Marshal.SizeOf(dummy) * 3];

@@ -6,6 +6,8 @@ using System.Xml.Serialization;
 
 namespace Cyvavex.CAS.Common.Messages.Atlas
 {
+    // Its own XML type name keeps it apart from the client DesignResponse it extends.
+    [XmlType(TypeName = "AtlasDesignResponse")]
     public class DesignResponse : Cyvavex.CAS.Common.Messages.Client.DesignResponse
     {
         [XmlAttribute(AttributeName = "Length")]
