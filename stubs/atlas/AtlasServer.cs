@@ -187,12 +187,15 @@ namespace AtlasServer
             else if (!File.Exists(path))
                 response.Result = DesignResult.FileDoesNotExist;
             else
+            {
+                response.Result = DesignResult.Success;
                 response.Length = new FileInfo(path).Length;
+            }
             Send(response);
             if (response.Result == DesignResult.Success)
             {
-                // The service reads the data only once it has handled the response.
-                Thread.Sleep(200);
+                // The service reads the data only once it has handled the response, so the data waits a second.
+                Thread.Sleep(1000);
                 var data = File.ReadAllBytes(path);
                 lock (this)
                     _stream.Write(data, 0, data.Length);

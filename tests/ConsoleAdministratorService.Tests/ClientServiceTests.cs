@@ -1,5 +1,8 @@
+using System.IO;
+using System.Runtime.InteropServices;
 using Cyvavex.CAS.Common.Messages.Client;
 using Cyvavex.CAS.Common.Messages.Common;
+using Cyvavex.CAS.Common.Utilities.Definitions;
 using Xunit;
 
 namespace ConsoleAdministratorService.Tests
@@ -7,6 +10,9 @@ namespace ConsoleAdministratorService.Tests
     [Collection("Service")]
     public class ClientServiceTests
     {
+        [DllImport("TiproHidApi.dll")]
+        private static extern int StubPressKey(ushort usage, byte pressed);
+
         [Fact]
         public void LauncherConfigurationCarriesTheRolesFromAtlas()
         {
@@ -41,6 +47,98 @@ namespace ConsoleAdministratorService.Tests
                 var response = client.Request<LoginResponse>(new LoginMessage { Username = "operator", AuthorizationToken = "9999" });
 
                 Assert.Equal(LoginResponse.AtlasLoginStatus.InvalidCredentials, response.Result);
+            }
+        }
+
+        [Fact]
+        public void DesignFromAtlasIsExtractedForTheLauncher()
+        {
+            using (var client = new TestClient())
+            {
+                client.Request<DesignListMessage>(new LoginMessage { Username = "operator", AuthorizationToken = "1234" });
+                var response = client.Request<DesignResponse>(new DesignRequestMessage { FileName = "Main.tda" });
+
+                Assert.Equal(DesignResponse.DesignResult.Success, response.Result);
+                Assert.Equal("design", File.ReadAllText(response.FileName));
+            }
+        }
+
+        [Fact]
+        public void MissingLocalDesignIsReported()
+        {
+            using (var client = new TestClient())
+            {
+                var response = client.Request<DesignResponse>(new DesignRequestMessage { FileName = "/no/such/design.veg" });
+
+                Assert.Equal(DesignResponse.DesignResult.LocalFileDoesNotExist, response.Result);
+            }
+        }
+
+        [Fact]
+        public void InformationDescribesTheDevice()
+        {
+            using (var client = new TestClient())
+            {
+                var response = client.Request<InformationResponse>(new InformationRequest());
+
+                Assert.False(string.IsNullOrEmpty(response.TiProSerialNumber));
+                Assert.Equal("127.0.0.1", response.CMSConnection.Address);
+                Assert.True(response.LaunchInformation.UseCMSDesignManagement);
+            }
+        }
+
+        [Fact]
+        public void PositionConfigurationChangesAreKept()
+        {
+            using (var client = new TestClient())
+            {
+                var model = client.Request<PositionConfigurationResponse>(new PositionConfigurationRequest()).Model;
+                model.Directory.AudioRecordingDirectory = Path.Combine(Path.GetTempPath(), "recordings");
+                client.Send(new ChangePositionConfigurationRequest { Model = model });
+
+                var response = client.Request<PositionConfigurationResponse>(new PositionConfigurationRequest());
+
+                Assert.Equal(model.Directory.AudioRecordingDirectory, response.Model.Directory.AudioRecordingDirectory);
+            }
+        }
+
+        [Fact]
+        public void ResetUsernamePasswordRestoresTheTsmDefaults()
+        {
+            using (var client = new TestClient())
+            {
+                var info = client.Request<InfoMessage>(new ResetUsernamePassword());
+                var response = client.Request<PositionConfigurationResponse>(new PositionConfigurationRequest());
+
+                Assert.Equal(InfoMessage.MessageString.TsmCredentialReset, info.Message);
+                Assert.Equal("admin", response.Model.TSM.Username);
+            }
+        }
+
+        [Fact]
+        public void AtlasConnectionStateIsSentToSubscribers()
+        {
+            using (var client = new TestClient())
+            {
+                var update = client.Request<ConnectionStateUpdate>(new ConnectionStateSubscriptionRequest { Target = ConnectionStateSubscriptionTarget.Atlas });
+
+                Assert.Equal(ConnectionState.Connected, update.State);
+            }
+        }
+
+        [Fact]
+        public void HardwareKeysAreSentToSubscribers()
+        {
+            using (var client = new TestClient())
+            {
+                client.Send(new HardwareKeyEventSubscriptionRequest { Active = true });
+                client.Request<ConnectionStateUpdate>(new ConnectionStateSubscriptionRequest { Target = ConnectionStateSubscriptionTarget.Atlas });
+                StubPressKey(183, 1);
+
+                var key = client.Next<HardwareKeyPressedEvent>();
+
+                Assert.Equal("7", key.Key);
+                Assert.Equal(HardwareKeyPressedEvent.KeyState.Down, key.State);
             }
         }
     }

@@ -57,7 +57,8 @@ namespace ConsoleAdministratorService.Utilities
                         ai.MACAddress = strMAC;
                     }
 
-                    ai.IPv4Interface.DHCPEnable = ipProperties.IsDhcpEnabled;
+                    // The DHCP state is known only on Windows.
+                    ai.IPv4Interface.DHCPEnable = OperatingSystem.IsWindows() && ipProperties.IsDhcpEnabled;
 
                     foreach (UnicastIPAddressInformation ip in ni.GetIPProperties().UnicastAddresses)
                     {
