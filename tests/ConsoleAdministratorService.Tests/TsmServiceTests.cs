@@ -1,0 +1,164 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Text;
+using ConsoleAdministratorService.Utilities;
+using Cyvavex.CAS.Common.Messages.Common;
+using Cyvavex.CAS.Common.Messages.ProductionUtility;
+using Cyvavex.CAS.Common.Messages.Tsm;
+using Cyvavex.CAS.Common.Utilities;
+using Cyvavex.CAS.Common.Utilities.Definitions;
+using Xunit;
+
+namespace ConsoleAdministratorService.Tests
+{
+    /// <summary>The system manager's side: detection ping and the TLS configuration port.</summary>
+    [Collection("Service")]
+    public class TsmServiceTests
+    {
+        private readonly Configuration.CSoftClientSettings _settings = ConfigReader.ReadConfiguration(false);
+
+        private string Username => _settings.TsmConnectionSettings.Username;
+
+        private string Password => _settings.TsmConnectionSettings.Password;
+
+        private SslStream Connect()
+        {
+            var address = NetworkInterfaceUtility.GetBindInterfaceIP(_settings.HardwareSettings.NetworkSettings.PrimaryAdapterName);
+            var client = new TcpClient();
+            client.Connect(address, _settings.TsmConnectionSettings.TcpPort);
+            var stream = new SslStream(client.GetStream(), false, (s, c, ch, e) => true);
+            stream.AuthenticateAsClient("ConsoleAdministratorCert");
+            stream.ReadTimeout = 15000;
+            return stream;
+        }
+
+        private static byte[] Read(SslStream stream, int length)
+        {
+            var data = new byte[length];
+            for (int read = 0; read < length;)
+                read += stream.Read(data, read, length - read);
+            return data;
+        }
+
+        private static T Request<T>(SslStream stream, MessageBase request) where T : MessageBase
+        {
+            using (var memory = new MemoryStream())
+            {
+                new Message(request).Serialize(memory);
+                stream.Write(memory.ToArray());
+            }
+            var received = new MemoryStream();
+            var buffer = new byte[65536];
+            while (true)
+            {
+                int read = stream.Read(buffer, 0, buffer.Length);
+                Assert.True(read > 0, "connection closed");
+                received.Write(buffer, 0, read);
+                var text = received.ToArray().Reverse().SkipWhile(b => b == 0).Reverse().ToArray();
+                if (Message.Deserialize(text).OfType<T>().FirstOrDefault() is T reply)
+                    return reply;
+            }
+        }
+
+        private byte[] DeviceRequest(TsmDeviceRequest.CommandOptions command, string password)
+        {
+            var credentials = new byte[Username.Length + password.Length + 1];
+            Converter.SetString(credentials, 0, Username + ":" + password, credentials.Length);
+            var request = new byte[TsmDeviceRequest.Length];
+            request[0] = 11;
+            request[1] = (byte)command;
+            Converter.SetUInt(request, 2, new ChecksumGenerator().GenerateChecksum(credentials, (uint)credentials.Length));
+            return request;
+        }
+
+        [Fact]
+        public void DetectionPingIsAnsweredWithTheConfigurationPort()
+        {
+            using (var udp = new UdpClient())
+            {
+                udp.Client.ReceiveTimeout = 10000;
+                var ping = Encoding.ASCII.GetBytes("qSystemManager");
+                udp.Send(ping, ping.Length, new IPEndPoint(IPAddress.Loopback, _settings.TsmConnectionSettings.PingPort));
+                var from = new IPEndPoint(IPAddress.Any, 0);
+
+                var answer = udp.Receive(ref from);
+
+                Assert.Equal(_settings.TsmConnectionSettings.TcpPort, Converter.GetUShort(answer, 45));
+            }
+        }
+
+        [Fact]
+        public void ReadConfigurationSendsTheConfiguration()
+        {
+            using (var stream = Connect())
+            {
+                stream.Write(DeviceRequest(TsmDeviceRequest.CommandOptions.ReadConfiguration, Password));
+                var header = Read(stream, 5);
+                var configuration = TSMConfigurationBuilder.Deserialize(Read(stream, (int)Converter.GetUInt(header, 1)));
+
+                Assert.Equal((byte)TsmConfigurationMessage.ErrorCode.Success, header[0]);
+                Assert.Equal("127.0.0.1", configuration.CMS.ConnectionIP);
+            }
+        }
+
+        [Fact]
+        public void ConfigurationRequestWithAWrongPasswordIsRefused()
+        {
+            using (var stream = Connect())
+            {
+                stream.Write(DeviceRequest(TsmDeviceRequest.CommandOptions.ReadConfiguration, Password + "x"));
+
+                Assert.Equal((byte)TsmConfigurationMessage.ErrorCode.InvalidCredentials, Read(stream, 5)[0]);
+            }
+        }
+
+        [Fact]
+        public void ProductionInformationCarriesTheSerialNumber()
+        {
+            using (var stream = Connect())
+            {
+                var response = Request<ProductionInformationResponse>(stream, new ProductionInformationRequest(Username, Password));
+
+                Assert.Equal("", response.ErrorText);
+                Assert.False(string.IsNullOrEmpty(response.SerialNumber));
+            }
+        }
+
+        [Fact]
+        public void DesignReadIsUnsupportedWithoutALicence()
+        {
+            using (var stream = Connect())
+            {
+                var response = Request<ReadDesignResponse>(stream, new ReadDesignRequest(Username, Password, "Main.tda"));
+
+                Assert.Equal(TsmTdaStatus.Unsupported, response.ErrorCode);
+            }
+        }
+
+        [Fact]
+        public void CapabilityRequestFailsWithoutALicenceServer()
+        {
+            using (var stream = Connect())
+            {
+                var response = Request<CapabilityRequest>(stream, new GenerateCapabilityRequest(Username, Password, new[] { "ACT-1" }));
+
+                Assert.Equal(CapabilityRequest.CapabilityRequestResult.FailureForSomeReason, response.Error);
+            }
+        }
+
+        [Fact]
+        public void ServiceLogIsSent()
+        {
+            using (var stream = Connect())
+            {
+                var response = Request<LogResponse>(stream, new LogRequest(LogRequest.LogType.CAS, Username, Password));
+
+                Assert.NotEmpty(response.Data);
+            }
+        }
+    }
+}
