@@ -106,6 +106,35 @@ namespace ConsoleAdministratorService.Tests
         }
 
         [Fact]
+        public void WrittenConfigurationIsApplied()
+        {
+            using (var stream = Connect())
+            {
+                stream.Write(DeviceRequest(TsmDeviceRequest.CommandOptions.ReadConfiguration, Password));
+                var configuration = TSMConfigurationBuilder.Deserialize(Read(stream, (int)Converter.GetUInt(Read(stream, 5), 1)));
+                configuration.Directory.ImageDirectory = Path.Combine(Path.GetTempPath(), "images");
+                byte[] data;
+                using (var memory = new MemoryStream())
+                {
+                    new System.Xml.Serialization.XmlSerializer(configuration.GetType()).Serialize(memory, configuration);
+                    data = memory.ToArray();
+                }
+                var header = new byte[5];
+                Converter.SetUInt(header, 1, (uint)data.Length);
+
+                stream.Write(DeviceRequest(TsmDeviceRequest.CommandOptions.WriteConfiguration, Password));
+                Assert.Equal((byte)TsmConfigurationMessage.ErrorCode.Success, Read(stream, 5)[0]);
+                stream.Write(header);
+                System.Threading.Thread.Sleep(200);
+                stream.Write(data);
+
+                Assert.Equal((byte)TsmConfigurationMessage.ErrorCode.Success, Read(stream, 5)[0]);
+                // the reply goes out before the settings are saved
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => ConfigReader.ReadConfiguration(false).DefaultDirectorySettings.ImageDirectory == configuration.Directory.ImageDirectory, 5000));
+            }
+        }
+
+        [Fact]
         public void ConfigurationRequestWithAWrongPasswordIsRefused()
         {
             using (var stream = Connect())
