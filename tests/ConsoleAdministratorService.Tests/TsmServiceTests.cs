@@ -158,13 +158,19 @@ namespace ConsoleAdministratorService.Tests
         }
 
         [Fact]
-        public void DesignReadIsUnsupportedWithoutALicence()
+        public void DesignReadWriteAndRemoteInstallationAreRefusedWithoutALicence()
         {
             using (var stream = Connect())
             {
-                var response = Request<ReadDesignResponse>(stream, new ReadDesignRequest(Username, Password, "Main.tda"));
+                var read = Request<ReadDesignResponse>(stream, new ReadDesignRequest(Username, Password, "Main.tda"));
+                var write = Request<WriteDesignResponse>(stream, new WriteDesignRequest(Username, Password, "Main.tda", 4,
+                    "", false, CsoftRestartBehavior.Restart));
+                var install = Request<RemoteInstallationResponse>(stream, new RemoteInstallationRequest(Username, Password,
+                    "Setup.exe", 4, "", "2.0", CsoftRestartBehavior.Restart));
 
-                Assert.Equal(TsmTdaStatus.Unsupported, response.ErrorCode);
+                Assert.Equal(TsmTdaStatus.Unsupported, read.ErrorCode);
+                Assert.Equal(TsmTdaStatus.Unsupported, write.ErrorCode);
+                Assert.Equal(RemoteInstallationResponse.InstallationErrorCode.LicenseDoesNotSupportOperation, install.Error);
             }
         }
 
