@@ -27,6 +27,18 @@ namespace ConsoleAdministratorService.Tests
         }
 
         [Fact]
+        public void UsersOfARoleComeFromAtlas()
+        {
+            using (var client = new TestClient())
+            {
+                client.Request<LauncherConfigurationResponse>(new LauncherConfigurationRequest());
+                var response = client.Request<UsersByRoleResponse>(new UsersByRoleRequest("Dispatcher"));
+
+                Assert.Equal(new[] { "operator" }, response.Users);
+            }
+        }
+
+        [Fact]
         public void LoginWithPinListsTheDesigns()
         {
             using (var client = new TestClient())
