@@ -6,6 +6,7 @@ using System.Net.Security;
 using System.Net.Sockets;
 using System.Text;
 using ConsoleAdministratorService.Utilities;
+using Cyvavex.CAS.Common.Messages.Client;
 using Cyvavex.CAS.Common.Messages.Common;
 using Cyvavex.CAS.Common.Messages.ProductionUtility;
 using Cyvavex.CAS.Common.Messages.Tsm;
@@ -112,7 +113,7 @@ namespace ConsoleAdministratorService.Tests
             {
                 stream.Write(DeviceRequest(TsmDeviceRequest.CommandOptions.ReadConfiguration, Password));
                 var configuration = TSMConfigurationBuilder.Deserialize(Read(stream, (int)Converter.GetUInt(Read(stream, 5), 1)));
-                configuration.Directory.ImageDirectory = Path.Combine(Path.GetTempPath(), "images");
+                configuration.Directory.ImageDirectory = Path.Combine(Path.GetTempPath(), "images-" + Guid.NewGuid());
                 byte[] data;
                 using (var memory = new MemoryStream())
                 {
@@ -129,8 +130,12 @@ namespace ConsoleAdministratorService.Tests
                 stream.Write(data);
 
                 Assert.Equal((byte)TsmConfigurationMessage.ErrorCode.Success, Read(stream, 5)[0]);
-                // the reply goes out before the settings are saved
-                Assert.True(System.Threading.SpinWait.SpinUntil(() => ConfigReader.ReadConfiguration(false).DefaultDirectorySettings.ImageDirectory == configuration.Directory.ImageDirectory, 5000));
+                // the reply goes out before the settings are saved; the connection's next reply comes after
+                stream.Write(DeviceRequest(TsmDeviceRequest.CommandOptions.ReadConfiguration, Password));
+                var read = TSMConfigurationBuilder.Deserialize(Read(stream, (int)Converter.GetUInt(Read(stream, 5), 1)));
+
+                Assert.Equal(configuration.Directory.ImageDirectory, read.Directory.ImageDirectory);
+                Assert.Equal(configuration.Directory.ImageDirectory, ConfigReader.ReadConfiguration(false).DefaultDirectorySettings.ImageDirectory);
             }
         }
 
@@ -188,11 +193,13 @@ namespace ConsoleAdministratorService.Tests
         [Fact]
         public void ServiceLogIsSent()
         {
+            using (var client = new TestClient())
             using (var stream = Connect())
             {
+                client.Request<InformationResponse>(new InformationRequest());
                 var response = Request<LogResponse>(stream, new LogRequest(LogRequest.LogType.CAS, Username, Password));
 
-                Assert.NotEmpty(response.Data);
+                Assert.Contains("Processing InformationRequest", Encoding.UTF8.GetString(response.Data));
             }
         }
     }
