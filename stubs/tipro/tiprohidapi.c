@@ -23,8 +23,9 @@ typedef int (*KeyStatusCallback)(uint16_t id, int status, int errorCode, int rfu
 
 static KeyCallback key_callback;
 static char custom_serial[SERIAL_LENGTH + 1];
-/* levels: speaker, microphone, threshold, distance, compression, echo, per device slot 0..3 */
-static int levels[6][4];
+/* levels: speaker, microphone, threshold, distance, compression, echo, per device slot 0..3;
+   speaker and microphone start at their 0 dB codes */
+static int levels[6][4] = { { 0x03, 0x03, 0x03, 0x03 }, { 0x13, 0x13, 0x13, 0x13 } };
 
 static int device_core(void)
 {

@@ -4,12 +4,14 @@ using System.Linq;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Text;
 using ConsoleAdministratorService.Utilities;
 using Cyvavex.CAS.Common.Messages.Client;
 using Cyvavex.CAS.Common.Messages.Common;
 using Cyvavex.CAS.Common.Messages.ProductionUtility;
 using Cyvavex.CAS.Common.Messages.Tsm;
+using Cyvavex.CAS.Common.Messages.Tsm.Model;
 using Cyvavex.CAS.Common.Utilities;
 using Cyvavex.CAS.Common.Utilities.Definitions;
 using Xunit;
@@ -21,6 +23,12 @@ namespace ConsoleAdministratorService.Tests
     public class TsmServiceTests
     {
         private readonly Configuration.CSoftClientSettings _settings = ConfigReader.ReadConfiguration(false);
+
+        [DllImport("TiproHidApi.dll")]
+        private static extern int HIDBF07GetMicrophoneLevel(out int level, int device);
+
+        [DllImport("TiproHidApi.dll")]
+        private static extern int HIDBF07GetHandsetSpeakerLevel(out int level);
 
         private string Username => _settings.TsmConnectionSettings.Username;
 
@@ -97,13 +105,41 @@ namespace ConsoleAdministratorService.Tests
         {
             using (var stream = Connect())
             {
-                stream.Write(DeviceRequest(TsmDeviceRequest.CommandOptions.ReadConfiguration, Password));
-                var header = Read(stream, 5);
-                var configuration = TSMConfigurationBuilder.Deserialize(Read(stream, (int)Converter.GetUInt(header, 1)));
+                var configuration = ReadConfiguration(stream);
 
-                Assert.Equal((byte)TsmConfigurationMessage.ErrorCode.Success, header[0]);
                 Assert.Equal("127.0.0.1", configuration.CMS.ConnectionIP);
             }
+        }
+
+        private PositionConfigurationModel ReadConfiguration(SslStream stream)
+        {
+            stream.Write(DeviceRequest(TsmDeviceRequest.CommandOptions.ReadConfiguration, Password));
+            var header = Read(stream, 5);
+            Assert.Equal((byte)TsmConfigurationMessage.ErrorCode.Success, header[0]);
+            return TSMConfigurationBuilder.Deserialize(Read(stream, (int)Converter.GetUInt(header, 1)));
+        }
+
+        /// <summary>Writes the configuration and returns it as read back once the service has saved it.</summary>
+        private PositionConfigurationModel WriteConfiguration(SslStream stream, PositionConfigurationModel configuration)
+        {
+            byte[] data;
+            using (var memory = new MemoryStream())
+            {
+                new System.Xml.Serialization.XmlSerializer(configuration.GetType()).Serialize(memory, configuration);
+                data = memory.ToArray();
+            }
+            var header = new byte[5];
+            Converter.SetUInt(header, 1, (uint)data.Length);
+
+            stream.Write(DeviceRequest(TsmDeviceRequest.CommandOptions.WriteConfiguration, Password));
+            Assert.Equal((byte)TsmConfigurationMessage.ErrorCode.Success, Read(stream, 5)[0]);
+            stream.Write(header);
+            System.Threading.Thread.Sleep(200);
+            stream.Write(data);
+
+            Assert.Equal((byte)TsmConfigurationMessage.ErrorCode.Success, Read(stream, 5)[0]);
+            // the reply goes out before the settings are saved; the connection's next reply comes after
+            return ReadConfiguration(stream);
         }
 
         [Fact]
@@ -111,31 +147,35 @@ namespace ConsoleAdministratorService.Tests
         {
             using (var stream = Connect())
             {
-                stream.Write(DeviceRequest(TsmDeviceRequest.CommandOptions.ReadConfiguration, Password));
-                var configuration = TSMConfigurationBuilder.Deserialize(Read(stream, (int)Converter.GetUInt(Read(stream, 5), 1)));
+                var configuration = ReadConfiguration(stream);
                 configuration.Directory.ImageDirectory = Path.Combine(Path.GetTempPath(), "images-" + Guid.NewGuid());
-                byte[] data;
-                using (var memory = new MemoryStream())
-                {
-                    new System.Xml.Serialization.XmlSerializer(configuration.GetType()).Serialize(memory, configuration);
-                    data = memory.ToArray();
-                }
-                var header = new byte[5];
-                Converter.SetUInt(header, 1, (uint)data.Length);
 
-                stream.Write(DeviceRequest(TsmDeviceRequest.CommandOptions.WriteConfiguration, Password));
-                Assert.Equal((byte)TsmConfigurationMessage.ErrorCode.Success, Read(stream, 5)[0]);
-                stream.Write(header);
-                System.Threading.Thread.Sleep(200);
-                stream.Write(data);
-
-                Assert.Equal((byte)TsmConfigurationMessage.ErrorCode.Success, Read(stream, 5)[0]);
-                // the reply goes out before the settings are saved; the connection's next reply comes after
-                stream.Write(DeviceRequest(TsmDeviceRequest.CommandOptions.ReadConfiguration, Password));
-                var read = TSMConfigurationBuilder.Deserialize(Read(stream, (int)Converter.GetUInt(Read(stream, 5), 1)));
+                var read = WriteConfiguration(stream, configuration);
 
                 Assert.Equal(configuration.Directory.ImageDirectory, read.Directory.ImageDirectory);
                 Assert.Equal(configuration.Directory.ImageDirectory, ConfigReader.ReadConfiguration(false).DefaultDirectorySettings.ImageDirectory);
+            }
+        }
+
+        [Fact]
+        public void WrittenAudioLevelsAreSetOnTheDevice()
+        {
+            using (var stream = Connect())
+            {
+                var configuration = ReadConfiguration(stream);
+                HIDBF07GetMicrophoneLevel(out int microphone, 0);
+                HIDBF07GetHandsetSpeakerLevel(out int speaker);
+                Assert.Equal(microphone, configuration.Hardware.MicrophoneLevel);
+                Assert.Equal(speaker, configuration.Hardware.HandsetSpeakerLevel);
+                configuration.Hardware.MicrophoneLevel = microphone == 0x15 ? 0x16 : 0x15;
+                configuration.Hardware.HandsetSpeakerLevel = speaker == 0x05 ? 0x06 : 0x05;
+
+                WriteConfiguration(stream, configuration);
+
+                HIDBF07GetMicrophoneLevel(out microphone, 0);
+                HIDBF07GetHandsetSpeakerLevel(out speaker);
+                Assert.Equal(configuration.Hardware.MicrophoneLevel, microphone);
+                Assert.Equal(configuration.Hardware.HandsetSpeakerLevel, speaker);
             }
         }
 
