@@ -231,6 +231,20 @@ namespace ConsoleAdministratorService.Tests
         }
 
         [Fact]
+        public void CapabilityResponseIsRefusedWithoutALicenceAndTheConnectionGoesOn()
+        {
+            using (var stream = Connect())
+            {
+                var response = Request<ProcessCapabilityResponseResponse>(stream, new ProcessCapabilityResponse(Username, Password, new byte[] { 1, 2, 3 }));
+                var information = Request<ProductionInformationResponse>(stream, new ProductionInformationRequest(Username, Password));
+
+                Assert.Equal(ProcessCapabilityResponseResponse.CapabilityResponseResult.FailureForSomeReason, response.Error);
+                Assert.StartsWith("File is not a capability response", response.ErrorText);
+                Assert.Equal("", information.ErrorText);
+            }
+        }
+
+        [Fact]
         public void ServiceLogIsSent()
         {
             using (var client = new TestClient())
