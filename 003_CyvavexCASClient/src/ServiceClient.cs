@@ -1,11 +1,12 @@
 /*
  * Keeps a TCP connection from a loopback-bound socket to port 8872 on localhost, and raises an
  * event for each message it decodes from incoming bytes. ConnectAsync loops while AutoReconnect is
- * set. Each connect attempt is raced against a task from the shared cancellation token, and on
- * success Listen runs on a worker task that the loop awaits before it loops again. Listen reads
- * until the peer closes, an IO error occurs or the token is cancelled. It then closes the socket,
- * disposes the token source and reports the final state. Close clears AutoReconnect, cancels the
- * token and waits for the worker.
+ * set. Each connect attempt uses a new socket and is raced against a task from the cancellation
+ * token, and on success Listen runs on a worker task that the loop awaits before it loops again.
+ * Listen reads until the peer closes, an IO error occurs or the token is cancelled. It then closes
+ * the socket, disposes the token source and reports the final state, and the loop connects again
+ * with a new socket and token. Close clears AutoReconnect, cancels the token and waits for the
+ * worker.
  */
 using System;
 using System.IO;
@@ -47,14 +48,16 @@ namespace Cyvavex.CAS.Client
 
         public async Task ConnectAsync()
         {
-            // A new source is made on each call; Listen reads this field for its reads and Close
-            // cancels through it.
-            _cancelTokenSource = new System.Threading.CancellationTokenSource();
-
             while (AutoReconnect)
             {
-                if (_client == null)
-                    _client = new TcpClient(new IPEndPoint(IPAddress.Loopback, 0));
+                // A new source is made for each connection, as Listen disposes its own when it
+                // ends; Listen reads this field for its reads and Close cancels through it.
+                if (_cancelTokenSource == null)
+                    _cancelTokenSource = new System.Threading.CancellationTokenSource();
+                // Each attempt takes a new client: one that was closed or failed to connect
+                // cannot connect again.
+                _client?.Dispose();
+                _client = new TcpClient(new IPEndPoint(IPAddress.Loopback, 0));
                 try
                 {
                     var connectTask = _client.ConnectAsync("localhost", 8872);

@@ -100,6 +100,20 @@ namespace ConsoleAdministratorService.Tests
         }
 
         [Fact]
+        public void ClientReconnectsAfterTheServiceRestarts()
+        {
+            using (var client = new TestClient())
+            {
+                client.Request<InformationResponse>(new InformationRequest());
+
+                ServiceFixture.Restart();
+                client.WaitForConnection();
+
+                Assert.False(string.IsNullOrEmpty(client.Request<InformationResponse>(new InformationRequest()).TiProSerialNumber));
+            }
+        }
+
+        [Fact]
         public void PositionConfigurationChangesAreKept()
         {
             using (var client = new TestClient())

@@ -42,6 +42,12 @@ namespace ConsoleAdministratorService.Tests
             settings.LaunchSettings.UseCMSDesignManagement = true;
             settings.LaunchSettings.LoginBehavior = LoginOption.TouchLogin;
             ConfigWriter.WriteConfiguration(settings, false);
+            Start();
+        }
+
+        /// <summary>Starts the service as its Main does and waits until it is connected to Atlas.</summary>
+        public static void Start()
+        {
             typeof(Program).GetMethod("Start", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null });
 
             using (var client = new TestClient())
@@ -50,6 +56,16 @@ namespace ConsoleAdministratorService.Tests
                     Thread.Sleep(200);
             }
         }
+
+        /// <summary>
+        /// Stops and starts the service off the test's synchronization context, which would
+        /// otherwise hold the test until the service's async void loops end.
+        /// </summary>
+        public static void Restart() => Task.Run(() =>
+        {
+            typeof(Program).GetMethod("Stop", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            Start();
+        }).Wait();
     }
 
     [CollectionDefinition("Service")]
@@ -63,14 +79,21 @@ namespace ConsoleAdministratorService.Tests
         private readonly ServiceClient _client = new ServiceClient(NLog.LogManager.GetLogger("TestClient"));
         private readonly BlockingCollection<MessageBase> _received = new BlockingCollection<MessageBase>();
 
+        private readonly SemaphoreSlim _connections = new SemaphoreSlim(0);
+
         public TestClient()
         {
-            var connected = new ManualResetEventSlim();
             _client.MessageReceived += (s, e) => _received.Add(e.Message);
-            _client.ConnectionCompleted += (s, e) => connected.Set();
+            _client.ConnectionCompleted += (s, e) => _connections.Release();
             _client.AutoReconnect = true;
             _ = _client.ConnectAsync();
-            Assert.True(connected.Wait(TimeSpan.FromSeconds(10)), "no connection to the service");
+            WaitForConnection();
+        }
+
+        /// <summary>Waits for the client library's next ConnectionCompleted.</summary>
+        public void WaitForConnection()
+        {
+            Assert.True(_connections.Wait(TimeSpan.FromSeconds(10)), "no connection to the service");
             SpinWait.SpinUntil(() => _client.Connected, 1000);
         }
 
