@@ -114,6 +114,21 @@ namespace ConsoleAdministratorService.Tests
         }
 
         [Fact]
+        public void NetworkSettingsChangeIsRefusedWithoutAdministratorRights()
+        {
+            using (var client = new TestClient())
+            {
+                var info = client.Request<InfoMessage>(new ChangeNetworkSettingsRequest
+                {
+                    Interface = new[] { new ChangeNetworkSettingsRequest.NetworkInterface { MAC = "00:00:00:00:00:01", UseDHCP = true } }
+                });
+
+                Assert.Equal(InfoMessage.MessageString.AdminError, info.Message);
+                Assert.False(string.IsNullOrEmpty(client.Request<InformationResponse>(new InformationRequest()).TiProSerialNumber));
+            }
+        }
+
+        [Fact]
         public void PositionConfigurationChangesAreKept()
         {
             using (var client = new TestClient())

@@ -58,14 +58,23 @@ namespace ConsoleAdministratorService.Tests
         }
 
         /// <summary>
-        /// Stops and starts the service off the test's synchronization context, which would
+        /// Stops and starts the service without the test's synchronization context, which would
         /// otherwise hold the test until the service's async void loops end.
         /// </summary>
-        public static void Restart() => Task.Run(() =>
+        public static void Restart()
         {
-            typeof(Program).GetMethod("Stop", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            Start();
-        }).Wait();
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                typeof(Program).GetMethod("Stop", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+                Start();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+            }
+        }
     }
 
     [CollectionDefinition("Service")]

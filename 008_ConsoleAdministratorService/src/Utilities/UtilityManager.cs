@@ -19,6 +19,9 @@ namespace ConsoleAdministratorService.Utilities
 
         public static bool IsAdmin()
         {
+            // there is no Windows administrator off Windows
+            if (!System.OperatingSystem.IsWindows())
+                return false;
             using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
             {
                 return new WindowsPrincipal(identity).IsInRole(WindowsBuiltInRole.Administrator);
