@@ -2,10 +2,12 @@
  * Stand-in for the Atlas CMS server, for running and testing the service on this machine. It
  * listens with TLS on loopback and speaks the XML messages of Cyvavex.CAS.Common.Messages: a
  * position data request, login by password or PIN, role and user lists, and design requests,
- * answered from a data folder: users.txt (one "user password pin role" line per user) and the
- * design archives in designs/. At start it makes a certificate authority, adds it to the current
- * user's root store (which .NET trusts off Windows) and serves a certificate for 127.0.0.1 issued
- * by it.
+ * answered from a data folder: users.txt (one "user password pin role" line per user), ports.txt
+ * (one "aliasPort cryptoSyncPort" line, the position's ports) and the design archives in designs/.
+ * When an archive is added to or removed from designs/, it tells the user logged in on each
+ * connection that the design list changed. At start it makes a certificate authority, adds it to
+ * the current user's root store (which .NET trusts off Windows) and serves a certificate for
+ * 127.0.0.1 issued by it.
  * Usage: AtlasServer [dataFolder] [port]
  */
 using System;
@@ -104,10 +106,15 @@ namespace AtlasServer
         {
             using (_client)
             using (_stream = new SslStream(_client.GetStream()))
+            using (var watcher = new FileSystemWatcher(DesignFolder, "*.tda"))
             {
+                watcher.Created += DesignListChanged;
+                watcher.Deleted += DesignListChanged;
+                watcher.Renamed += DesignListChanged;
                 try
                 {
                     await _stream.AuthenticateAsServerAsync(_certificate);
+                    watcher.EnableRaisingEvents = true;
                     var buffer = new byte[65536];
                     int read;
                     while ((read = await _stream.ReadAsync(buffer, 0, buffer.Length)) > 0)
@@ -120,6 +127,32 @@ namespace AtlasServer
                 {
                 }
             }
+        }
+
+        private void DesignListChanged(object sender, FileSystemEventArgs e)
+        {
+            var user = _loggedIn;
+            if (user == null)
+                return;
+            try
+            {
+                Send(new Cyvavex.CAS.Common.Messages.Atlas.DesignListChangedNotification { Username = user.Name });
+            }
+            catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException || ex is InvalidOperationException)
+            {
+                // the connection ended meanwhile
+            }
+        }
+
+        private Cyvavex.CAS.Common.Messages.Atlas.PositionDataResponse PositionData()
+        {
+            string path = Path.Combine(_dataFolder, "ports.txt");
+            var ports = File.Exists(path) ? File.ReadAllText(path).Split((char[])null, StringSplitOptions.RemoveEmptyEntries) : new string[0];
+            return new Cyvavex.CAS.Common.Messages.Atlas.PositionDataResponse
+            {
+                AliasPort = ports.Length > 0 ? int.Parse(ports[0]) : 0,
+                CryptoSyncPort = ports.Length > 1 ? int.Parse(ports[1]) : 0
+            };
         }
 
         private List<User> Users()
@@ -139,7 +172,7 @@ namespace AtlasServer
             switch (message)
             {
                 case Cyvavex.CAS.Common.Messages.Atlas.PositionDataRequest _:
-                    Send(new Cyvavex.CAS.Common.Messages.Atlas.PositionDataResponse());
+                    Send(PositionData());
                     break;
                 case AtlasLogin login:
                     var user = Users().FirstOrDefault(u => u.Name == login.Username);

@@ -26,6 +26,7 @@ namespace ConsoleAdministratorService.Tests
         {
             Directory.CreateDirectory(Path.Combine(AtlasData, "designs"));
             File.WriteAllLines(Path.Combine(AtlasData, "users.txt"), new[] { "operator secret 1234 Dispatcher" });
+            File.WriteAllText(Path.Combine(AtlasData, "ports.txt"), "6001 6002");
             string design = Path.Combine(AtlasData, "Main.veg");
             File.WriteAllText(design, "design");
             var archive = Path.Combine(AtlasData, "designs", "Main.tda");
@@ -39,6 +40,9 @@ namespace ConsoleAdministratorService.Tests
             settings.CmsConnectionSettings.ConnectToCMS = true;
             settings.CmsConnectionSettings.ConnectionIP = "127.0.0.1";
             settings.CmsConnectionSettings.AtlasPort = 7554;
+            // the position's ports come from Atlas: each run starts from the defaults
+            settings.CmsConnectionSettings.AliasPort = new Configuration.CmsConnectionSettings().AliasPort;
+            settings.CmsConnectionSettings.CryptoSyncPort = new Configuration.CmsConnectionSettings().CryptoSyncPort;
             settings.LaunchSettings.UseCMSDesignManagement = true;
             settings.LaunchSettings.LoginBehavior = LoginOption.TouchLogin;
             ConfigWriter.WriteConfiguration(settings, false);

@@ -67,8 +67,10 @@ namespace ConsoleAdministratorService.Tests
                 int read = stream.Read(buffer, 0, buffer.Length);
                 Assert.True(read > 0, "connection closed");
                 received.Write(buffer, 0, read);
-                var text = received.ToArray().Reverse().SkipWhile(b => b == 0).Reverse().ToArray();
-                if (Message.Deserialize(text).OfType<T>().FirstOrDefault() is T reply)
+                var data = received.ToArray();
+                var text = data.AsSpan(0, Array.FindLastIndex(data, b => b != 0) + 1).ToArray();
+                // a long reply comes in many reads: parse once one ends a message
+                if (Encoding.UTF8.GetString(text).TrimEnd().EndsWith("</Message>") && Message.Deserialize(text).OfType<T>().FirstOrDefault() is T reply)
                     return reply;
             }
         }
