@@ -83,9 +83,10 @@ namespace Console_Launcher_App.ViewModel
             Messenger.Default.Register<OpenLoginWindowMessage>(this, action => OnOpenLoginWindowMessage(action));
 
             // The splash screen stays up until the first connection change closes it or replaces
-            // it with the connection error window.
+            // it with the connection error window, or until the startup wait ends with no settings.
             var viewModel = new ConnectionErrorViewModel(HardwareDeviceType.Tipro, "");
             _windowService.OpenSplashScreenWindow(viewModel);
+            SetConnectionTimer();
         }
 
         private void CasClient_ClientConnectionStateChanged(object sender, ClientConnectionStateChangedEventArgs e)
