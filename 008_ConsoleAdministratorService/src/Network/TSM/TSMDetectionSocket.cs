@@ -73,7 +73,8 @@ namespace ConsoleAdministratorService.Network.TSM
 				// Start listening again
 				socket.BeginReceive(OnDataReceived, socket);
 			}
-			catch (ObjectDisposedException)
+			// Closing the socket ends the pending receive: ObjectDisposedException on Windows, an aborted operation elsewhere
+			catch (Exception e) when (e is ObjectDisposedException || e is SocketException { SocketErrorCode: SocketError.OperationAborted })
 			{
 				Logger.Info("UDP Detection Socket Closed");
 			}
