@@ -48,10 +48,13 @@ namespace Cyvavex.CAS.Client
 
         public async Task ConnectAsync()
         {
+            // A new source is made on each call; Listen reads this field for its reads and Close
+            // cancels through it.
+            _cancelTokenSource = new System.Threading.CancellationTokenSource();
+
             while (AutoReconnect)
             {
-                // A new source is made for each connection, as Listen disposes its own when it
-                // ends; Listen reads this field for its reads and Close cancels through it.
+                // Listen disposes the source when a connection ends, so the next one takes a new one.
                 if (_cancelTokenSource == null)
                     _cancelTokenSource = new System.Threading.CancellationTokenSource();
                 // Each attempt takes a new client: one that was closed or failed to connect
