@@ -41,8 +41,9 @@ namespace ConsoleAdministratorService.Tests
             settings.CmsConnectionSettings.ConnectionIP = "127.0.0.1";
             settings.CmsConnectionSettings.AtlasPort = 7554;
             // the position's ports come from Atlas: each run starts from the defaults
-            settings.CmsConnectionSettings.AliasPort = new Configuration.CmsConnectionSettings().AliasPort;
-            settings.CmsConnectionSettings.CryptoSyncPort = new Configuration.CmsConnectionSettings().CryptoSyncPort;
+            var defaults = new Configuration.CmsConnectionSettings();
+            settings.CmsConnectionSettings.AliasPort = defaults.AliasPort;
+            settings.CmsConnectionSettings.CryptoSyncPort = defaults.CryptoSyncPort;
             settings.LaunchSettings.UseCMSDesignManagement = true;
             settings.LaunchSettings.LoginBehavior = LoginOption.TouchLogin;
             ConfigWriter.WriteConfiguration(settings, false);
