@@ -3,7 +3,8 @@
  * event for each message it decodes from incoming bytes. ConnectAsync loops while AutoReconnect is
  * set. Each connect attempt uses a new socket and is raced against a task from the cancellation
  * token, and on success Listen runs on a worker task that the loop awaits before it loops again.
- * Listen reads until the peer closes, an IO error occurs or the token is cancelled. It then closes
+ * Listen reads until the peer closes, an IO error occurs or the token is cancelled, keeping the
+ * bytes of a message split across reads until the rest arrives. It then closes
  * the socket, disposes the token source and reports the final state, and the loop connects again
  * with a new socket and token. Close clears AutoReconnect, cancels the token and waits for the
  * worker.
@@ -94,6 +95,10 @@ namespace Cyvavex.CAS.Client
                         continue;
                     }
                     
+                    // Close cancelled a pending connect: this attempt's socket and token go with it.
+                    _client.Dispose();
+                    _cancelTokenSource.Dispose();
+                    _cancelTokenSource = null;
                     break;
                 }
                 catch (SocketException ex)
@@ -108,6 +113,7 @@ namespace Cyvavex.CAS.Client
         {
             var clientStream = _client.GetStream();
             ClientConnectionState socketState = ClientConnectionState.CONNECTED;
+            var received = new System.Collections.Generic.List<byte>();
 
             SocketStateChanged?.Invoke(this, socketState);
 
@@ -115,8 +121,8 @@ namespace Cyvavex.CAS.Client
             {
                 try
                 {
-                    // Each read takes at most 16384 bytes, and Deserialize sees only the bytes of
-                    // that single read.
+                    // Each read takes at most 16384 bytes; they join the bytes still waiting for
+                    // the end of their message.
                     byte[] receiveBuffer = new byte[16384];
                     int bytesReceived = await clientStream.ReadAsync(receiveBuffer, 0, receiveBuffer.Length).WithCancellation(_cancelTokenSource.Token);
                     // A zero-byte read means the peer closed its side; the break below ends the
@@ -130,18 +136,16 @@ namespace Cyvavex.CAS.Client
                         // Trims the array to the bytes read, e.g. 300 bytes read leaves a
                         // 300-element array, so no trailing zeros reach Deserialize.
                         Array.Resize(ref receiveBuffer, bytesReceived);
+                        received.AddRange(receiveBuffer);
 
-                        var msgs = Message.Deserialize(new MemoryStream(receiveBuffer));
                         Console.WriteLine(Encoding.Default.GetString(receiveBuffer));
-                        if (msgs.Count > 0)
+                        while (Message.TryTake(received, out MessageBase xMsgBase))
                         {
-                            foreach(MessageBase xMsgBase in msgs)
-                            {
+                            if (xMsgBase != null)
                                 MessageReceived?.Invoke(this, new MessageEventArgs() { Message = xMsgBase });
-                            }
+                            else
+                                Logger.Error("Error: Unable to deserialize messages. Length=" + bytesReceived);
                         }
-                        else
-                            Logger.Error("Error: Unable to deserialize messages. Length=" + bytesReceived);
                         continue;
                     }
                     break;
@@ -199,7 +203,7 @@ namespace Cyvavex.CAS.Client
             // reconnecting.
             AutoReconnect = false;
 
-            _cancelTokenSource?.Cancel();
+            _cancelTokenSource.CancelAndWait();
             // Blocks the caller until Listen has finished its cleanup and state event.
             _workerTask?.Wait();
             Logger.Info($"{this}: Close complete");

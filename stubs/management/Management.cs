@@ -41,7 +41,7 @@ namespace System.Management
         public PropertyData this[string propertyName] => new PropertyData();
     }
 
-    public class ManagementBaseObject
+    public class ManagementBaseObject : ComponentModel.Component
     {
         public PropertyDataCollection Properties { get; } = new PropertyDataCollection();
     }
@@ -54,14 +54,18 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> _objects = new List<ManagementObject>();
 
         public IEnumerator GetEnumerator() => _objects.GetEnumerator();
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : ComponentModel.Component
     {
         public ManagementObjectSearcher(SelectQuery query)
         {

@@ -2,7 +2,8 @@
  * Extension methods that race a task against a CancellationToken. WithCancellation lets an
  * awaiting caller stop waiting for a Task<T> once the token is cancelled. WhenCanceled turns a
  * token into a Task that completes on cancellation. Neither method stops the underlying operation:
- * the wrapped task keeps running after the caller has given up on it.
+ * the wrapped task keeps running after the caller has given up on it. CancelAndWait cancels a
+ * source that its loop may be disposing of at the same moment.
  */
 using System;
 using System.Threading;
@@ -43,6 +44,22 @@ namespace Cyvavex.CAS.Common.ExtensionMethods
             // The task has already completed here, so this await returns its result at once or
             // rethrows its own exception.
             return await task;
+        }
+
+        /// <summary>
+        /// Cancels the source and waits on its token, unless its loop has ended and disposed of it
+        /// at the same moment, or set it to null.
+        /// </summary>
+        public static void CancelAndWait(this CancellationTokenSource source)
+        {
+            try
+            {
+                source?.Cancel();
+                source?.Token.WaitHandle.WaitOne();
+            }
+            catch (ObjectDisposedException)
+            {
+            }
         }
 
         /// <summary>

@@ -2,8 +2,7 @@
  * Holds one network adapter's name, MAC, description and type together with its IPv4 and IPv6
  * settings objects, and merges incoming settings into those objects. The default constructor
  * creates empty IPv4 and IPv6 objects so that a merge has something to call into. The copy
- * constructor shares the source's two settings objects rather than cloning them, and it does not
- * copy description or type.
+ * constructor copies every field and clones the source's two settings objects.
  */
 namespace Cyvavex.CAS.Common.Network
 {
@@ -102,15 +101,16 @@ namespace Cyvavex.CAS.Common.Network
         }
 
         /// <summary>
-        /// A change made through either object's IPv4Interface or IPv6Interface is seen by both,
-        /// because the references are shared.
+        /// The IP settings are cloned, so a merge into either object leaves the other as it was.
         /// </summary>
         public AdapterInterface(AdapterInterface info)
         {
             AdapterName = info.AdapterName;
             MACAddress = info.MACAddress;
-            IPv4Interface = info.IPv4Interface;
-            IPv6Interface = info.IPv6Interface;
+            AdapterDescription = info.AdapterDescription;
+            AdapterType = info.AdapterType;
+            IPv4Interface = new IPv4AdapterInterface(info.IPv4Interface);
+            IPv6Interface = new IPv6AdapterInterface(info.IPv6Interface);
         }
 
         /// <summary>

@@ -22,9 +22,8 @@ namespace Cyvavex.CAS.Common.Network
 
         public NetworkSettings(NetworkSettings ns)
         {
-            // Shares the source's list object instead of copying it, so an add through one object
-            // is seen through the other.
-            AdapterInterfaces = ns.AdapterInterfaces;
+            // A list of copied adapters, so a merge into one object leaves the other as it was.
+            AdapterInterfaces = ns.AdapterInterfaces.ConvertAll(a => new AdapterInterface(a));
             PositionName = ns.PositionName;
             PrimaryAdapterName = ns.PrimaryAdapterName;
         }

@@ -263,10 +263,9 @@ namespace Cyvavex.CAS.Common.Utilities
 
             for (int i = 0; i < (2 * stringLength); i++)
             {
-                // Parity here comes from the absolute index offset + i, while GetSpacedString uses
-                // i alone. The two pick the same bytes only when offset is even. Even bytes are
-                // left untouched.
-                if (((offset + i) % 2) == 1)
+                // Characters go in the odd bytes after offset, the ones GetSpacedString reads. Even
+                // bytes are left untouched.
+                if ((i % 2) == 1)
                 {
                     if (ch < value.Length)
                     {

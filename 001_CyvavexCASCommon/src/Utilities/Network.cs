@@ -201,7 +201,9 @@ namespace Cyvavex.CAS.Common.Utilities
 
             // Get runs the WMI query here. Sorting by Index fixes the order of the returned MACs,
             // and a null Index converts to 0.
-            var adapters = new ManagementObjectSearcher(query).Get().Cast<ManagementObject>().OrderBy(p => Convert.ToUInt32(p.Properties["Index"].Value)).ToList();
+            using var searcher = new ManagementObjectSearcher(query);
+            using var results = searcher.Get();
+            var adapters = results.Cast<ManagementObject>().OrderBy(p => Convert.ToUInt32(p.Properties["Index"].Value)).ToList();
 
             foreach (ManagementObject mo in adapters)
             {
@@ -233,6 +235,7 @@ namespace Cyvavex.CAS.Common.Utilities
                 {
                     retVal.Add(netAddress);
                 }
+                mo.Dispose();
             }
 
             return retVal;

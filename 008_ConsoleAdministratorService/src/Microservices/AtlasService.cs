@@ -173,14 +173,24 @@ namespace ConsoleAdministratorService.Microservices
             {
                 Type messageType = message.GetType();
                 var taskCompletionSource = new TaskCompletionSource<List<string>>();
-                responseTasks.Add(messageType, taskCompletionSource);
+                // One request waits at a time, so each response goes to the request it answers
+                await _responseLock.WaitAsync();
+                try
+                {
+                    lock (responseTasks)
+                        responseTasks.Add(messageType, taskCompletionSource);
 
-                _atlasClient.Send(message);
-                var result = await taskCompletionSource.Task;
-
-                responseTasks.Remove(messageType);
-
-                return result;
+                    _atlasClient.Send(message);
+                    // A dropped connection or a server that never answers gives no result
+                    var answered = await Task.WhenAny(taskCompletionSource.Task, Task.Delay(ResponseTimeout)) == taskCompletionSource.Task;
+                    return answered ? taskCompletionSource.Task.Result : null;
+                }
+                finally
+                {
+                    lock (responseTasks)
+                        responseTasks.Remove(messageType);
+                    _responseLock.Release();
+                }
             }
             return null;
         }
@@ -241,9 +251,9 @@ namespace ConsoleAdministratorService.Microservices
             Logger.Debug("Received UsersByRoleResponse {UserCount=" + ubrl.Users.Count + "}");
 
             Type responseType = new UsersByRoleRequest().GetType();
-            if (responseTasks.ContainsKey(responseType))
+            if (TryGetResponseTask(responseType, out var responseTask))
             {
-                responseTasks[responseType]?.SetResult(ubrl.Users);
+                responseTask?.TrySetResult(ubrl.Users);
                 return;
             }
 
@@ -256,9 +266,9 @@ namespace ConsoleAdministratorService.Microservices
 
             Type responseType = new RoleListRequest().GetType();
 
-            if (responseTasks.ContainsKey(responseType))
+            if (TryGetResponseTask(responseType, out var responseTask))
             {
-                responseTasks[responseType]?.SetResult(rl.Roles);
+                responseTask?.TrySetResult(rl.Roles);
                 return;
             }
 
@@ -314,6 +324,14 @@ namespace ConsoleAdministratorService.Microservices
         }
 
         private Dictionary<Type, TaskCompletionSource<List<string>>> responseTasks = new Dictionary<Type, TaskCompletionSource<List<string>>>();
+        private readonly System.Threading.SemaphoreSlim _responseLock = new System.Threading.SemaphoreSlim(1, 1);
+        private static readonly TimeSpan ResponseTimeout = TimeSpan.FromSeconds(10);
+
+        private bool TryGetResponseTask(Type requestType, out TaskCompletionSource<List<string>> responseTask)
+        {
+            lock (responseTasks)
+                return responseTasks.TryGetValue(requestType, out responseTask);
+        }
 
         public bool IsAtlasConnected()
         {

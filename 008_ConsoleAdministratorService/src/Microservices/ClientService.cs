@@ -103,7 +103,8 @@ namespace ConsoleAdministratorService.Microservices
             if (_tcpInterfacer != null)
             {
                 _tcpInterfacer.StopServerAsync();
-                _tcpInterfacer.Clients.Clear();   // Will clean all clients too
+                lock (_tcpInterfacer.Clients)
+                    _tcpInterfacer.Clients.Clear();   // Will clean all clients too
             }
         }
 

@@ -87,8 +87,7 @@ namespace ConsoleAdministratorService.Microservices
 		public void Close()
 		{
 			Logger.Info(this + ": Closing");
-			_processLoopCancelToken?.Cancel();
-			_processLoopCancelToken?.Token.WaitHandle.WaitOne();
+			_processLoopCancelToken.CancelAndWait();
 			Logger.Info(this + ": Close() complete");
 		}
 
@@ -106,6 +105,8 @@ namespace ConsoleAdministratorService.Microservices
 			_networkStream.ReadTimeout = System.Threading.Timeout.Infinite;
 
 			ClientConnectionState clientState = ClientConnectionState.SocketOpen;
+			// Bytes of a message whose end has not arrived yet
+			var received = new List<byte>();
 
 			while (clientState == ClientConnectionState.SocketOpen)
 			{
@@ -122,18 +123,18 @@ namespace ConsoleAdministratorService.Microservices
 					if (readTask.Result > 0) // if there is data to read:
 					{
 						Array.Resize(ref receiveBuffer, readTask.Result);
+						received.AddRange(receiveBuffer);
 
-						List<MessageBase> messages = Message.Deserialize(new MemoryStream(receiveBuffer));
-						if (messages.Count > 0)
+						while (Message.TryTake(received, out MessageBase message))
 						{
-							foreach (MessageBase message in messages)
+							if (message != null)
 							{
 								ProcessClientMessage(message);
 							}
-						}
-						else
-						{
-							Logger.Error("Unable to deserialize message (length=" + receiveBuffer.Length + "). Ignoring!");
+							else
+							{
+								Logger.Error("Unable to deserialize message (length=" + receiveBuffer.Length + "). Ignoring!");
+							}
 						}
 					}
 					else // if not, socket is dead, we exit the loop

@@ -128,15 +128,15 @@ namespace ConsoleAdministratorService.Microservices
                     {
                         e.Result = TsmTdaStatus.AlreadyDownloaded;
                         Task.Run(() => {
-                            _designFileManager = new DesignFileManager(designRequest.FileName);
-                            var veg = _designFileManager.ExtractTdaFile();
-                            _designFileManager = null;
+                            // Its own manager: a later write request takes _designFileManager meanwhile
+                            var designFileManager = new DesignFileManager(designRequest.FileName);
+                            var veg = designFileManager.ExtractTdaFile();
                             if (veg != "")
                             {
                                 SaveVegFileInfo(designRequest.FileName, veg);
                                 DesignDataFileManager.DeleteCposiFile(Logger, Path.GetFileNameWithoutExtension(veg));
                                 Logger.Info("Sending C-Soft shutdown message, opening Console Launcher");
-                                SendCsoftMessage(new ShutdownRequest(CsoftRestartBehavior.CsoftGui));
+                                SendCsoftMessage(new ShutdownRequest(designRequest.RestartBehavior));
                                 StartOrRefreshConsoleLauncher?.Invoke(this, EventArgs.Empty);
                             }
 
@@ -171,7 +171,7 @@ namespace ConsoleAdministratorService.Microservices
             {
                 SaveVegFileInfo(fileName, veg);
                 Logger.Info("Sending C-Soft shutdown message, opening Console Launcher");
-                SendCsoftMessage(new ShutdownRequest(CsoftRestartBehavior.CsoftGui));
+                SendCsoftMessage(new ShutdownRequest(_restartBehavior));
                 StartOrRefreshConsoleLauncher?.Invoke(this, EventArgs.Empty);
             }
 

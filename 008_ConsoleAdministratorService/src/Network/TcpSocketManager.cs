@@ -49,11 +49,13 @@ namespace ConsoleAdministratorService.Network
 
                 while (IsRunning)
                 {
+                    TcpClient hSocket;
                     try
                     {
-                        var hSocket = await listener.AcceptTcpClientAsync().WithCancellation(_cancellation.Token);
+                        hSocket = await listener.AcceptTcpClientAsync().WithCancellation(_cancellation.Token);
                         _cancellation.Token.ThrowIfCancellationRequested();
-                        Clients.Add(hSocket);
+                        lock (Clients)
+                            Clients.Add(hSocket);
                     }
                     catch (System.OperationCanceledException)
                     {
@@ -66,7 +68,7 @@ namespace ConsoleAdministratorService.Network
                         throw;
                     }
 
-                    RunClientRequestAsync(Clients[Clients.Count - 1]);
+                    RunClientRequestAsync(hSocket);
                 }
 
                 listener.Stop();
@@ -84,6 +86,8 @@ namespace ConsoleAdministratorService.Network
             {
                 Logger.Error(e.Message);
             }
+            // Not accepting any more, whether stopped or failed
+            IsRunning = false;
             _cancellation?.Dispose();
 
         }
@@ -110,7 +114,8 @@ namespace ConsoleAdministratorService.Network
                                              "}, using local port: " + ((IPEndPoint)client.Client.LocalEndPoint).Port.ToString());
                                 }
 
-                                Clients.Remove(client);
+                                lock (Clients)
+                                    Clients.Remove(client);
                             }
                         }
                     }

@@ -194,8 +194,9 @@ namespace Cyvavex.CAS.Common.Messages.Common
 		private static MemoryStream GetMessageStream(Stream stream)
 		{
 			// Disposing a StreamReader would also close the underlying stream, which later calls
-			// still read, so the reader is left open.
-			var reader = new StreamReader(stream);
+			// still read, so the reader is left open. A byte order mark stays in the text as a
+			// character, so the byte count below covers it too.
+			var reader = new StreamReader(stream, new UTF8Encoding(false), false);
 			// Saved before reading, because ReadToEnd moves Position to the end and the cut length
 			// is later added to this value.
 			var streamPos = stream.Position;
@@ -241,6 +242,27 @@ namespace Cyvavex.CAS.Common.Messages.Common
 			// source stream.
 			return new MemoryStream(new UTF8Encoding().GetBytes(newContent));
 		}
+
+        private static readonly byte[] EndTag = Encoding.UTF8.GetBytes("</Message>");
+
+        /// <summary>
+        /// Takes the first complete message off the front of the bytes received so far, so that a
+        /// message split across reads waits for the rest. False while no closing tag has arrived;
+        /// otherwise the message is the payload, or null when that piece cannot be parsed.
+        /// </summary>
+        public static bool TryTake(List<byte> received, out MessageBase message)
+        {
+            message = null;
+            var end = System.Runtime.InteropServices.CollectionsMarshal.AsSpan(received).IndexOf(EndTag);
+            if (end < 0)
+                return false;
+
+            end += EndTag.Length;
+            var messages = Deserialize(received.GetRange(0, end).ToArray());
+            received.RemoveRange(0, end);
+            message = messages.Count > 0 ? messages[0] : null;
+            return true;
+        }
 
         /// <summary>
         /// Writes this wrapper as XML at the stream's current position and leaves the stream open

@@ -38,6 +38,8 @@ namespace ConsoleAdministratorService.Network.Atlas
         internal bool _expectData;
         internal long _expectedDataSize;
         private long _expectedDataRead;
+        // Bytes of a message whose end has not arrived yet
+        private readonly List<byte> _received = new List<byte>();
 
         public AtlasClient(CmsConnectionSettings settings, NetworkSettings networkSettings)
         {
@@ -117,8 +119,13 @@ namespace ConsoleAdministratorService.Network.Atlas
                     if (se.SocketErrorCode != SocketError.HostUnreachable)
                         Logger.Error(se, ToString());
                 }
-                catch (AuthenticationException)
+                catch (Exception ex) when (ex is AuthenticationException || ex is System.IO.IOException)
                 {
+                    // Refused certificate or failed handshake: drop this connection and wait before the next try
+                    Logger.Error(ex, ToString());
+                    _client.Close();
+                    _client = null;
+                    await System.Threading.Tasks.Task.WhenAny(System.Threading.Tasks.Task.Delay(TimeSpan.FromSeconds(10)), _cancellation.Token.WhenCanceled());
                 }
                 catch (InvalidOperationException ex)
                 {
@@ -146,8 +153,7 @@ namespace ConsoleAdministratorService.Network.Atlas
         internal void Close()
         {
             Logger.Info($"{this}: Closing");
-            _cancellation?.Cancel();
-            _cancellation?.Token.WaitHandle.WaitOne();
+            _cancellation.CancelAndWait();
             Logger.Info($"{this}: Close() complete");
         }
 
@@ -191,6 +197,7 @@ namespace ConsoleAdministratorService.Network.Atlas
         {
             try
             {
+                _received.Clear();
                 var clientState = ClientConnectionState.IsConnected;
                 while (clientState == ClientConnectionState.IsConnected)
                 {
@@ -241,18 +248,19 @@ namespace ConsoleAdministratorService.Network.Atlas
 
         private void ProcessDataReceived(byte[] data, int bytesRead)
         {
-            if (bytesRead > 0)
+            Array.Resize(ref data, bytesRead);
+            _received.AddRange(data);
+            // One message at a time: a message may announce file data that follows it in the same read
+            while (_received.Count > 0)
             {
                 if (!_expectData)
                 {
-                    Array.Resize(ref data, bytesRead);
-                    var clientMessages = Message.Deserialize(new System.IO.MemoryStream(data));                    
-                    if (clientMessages.Count > 0)
+                    if (!Message.TryTake(_received, out var clientMessage))
+                        break;
+
+                    if (clientMessage != null)
                     {
-                        foreach (var clientMessage in clientMessages)
-                        {
-                            OnAtlasMessageReceived(clientMessage);
-                        }
+                        OnAtlasMessageReceived(clientMessage);
                     }
                     else
                     {
@@ -261,11 +269,11 @@ namespace ConsoleAdministratorService.Network.Atlas
                 }
                 else
                 {
-                    // Received file data
-                    List<byte> dataBuffer = new List<byte>();
-                    Array.Resize(ref data, bytesRead);
-                    dataBuffer.AddRange(data);
-                    _expectedDataRead += bytesRead;
+                    // Received file data, up to its announced size; what follows is the next message
+                    var count = (int)Math.Min(_received.Count, _expectedDataSize - _expectedDataRead);
+                    List<byte> dataBuffer = _received.GetRange(0, count);
+                    _received.RemoveRange(0, count);
+                    _expectedDataRead += count;
 
                     OnAtlasDataReceived(dataBuffer);
 

@@ -77,6 +77,8 @@ namespace ConsoleAdministratorService.Network.TSM
 
         private readonly NLog.Logger Logger;
         private UInt32 _uploadConfigSize;
+        // Configuration bytes received so far, until _uploadConfigSize have arrived
+        private readonly List<byte> _uploadConfig = new List<byte>();
         private bool _expectConfigHeader;
         private bool _expectConfigUpload;
         private SslStream _sslStream;
@@ -116,8 +118,7 @@ namespace ConsoleAdministratorService.Network.TSM
         internal void Close()
         {
             Logger.Info($"{this}: Closing");
-            _processLoopCancelToken?.Cancel();
-            _processLoopCancelToken?.Token.WaitHandle.WaitOne();
+            _processLoopCancelToken.CancelAndWait();
             Logger.Info($"{this}: Close() complete");
         }
 
@@ -136,14 +137,16 @@ namespace ConsoleAdministratorService.Network.TSM
                 _sslStream.ReadTimeout = 5000;
                 _sslStream.WriteTimeout = 5000;
             }
-            catch (System.IO.IOException e)
+            catch (Exception e) when (e is System.IO.IOException || e is AuthenticationException)
             {
                 Logger.Error(e.Message);
                 Logger.Error($"Client {{{_client.Client.RemoteEndPoint as IPEndPoint}}} io failure. Closing connection");
                 _sslStream.Close();
+                clientState = ClientConnectionState.ConnectionClosingConnectionAcceptClosed;
             }
 
-            _sslStream.ReadTimeout = System.Threading.Timeout.Infinite;
+            if (clientState == ClientConnectionState.NotClosing)
+                _sslStream.ReadTimeout = System.Threading.Timeout.Infinite;
 
             //Perform switch between basic command protocol and message protocol
             //Detect expected client close
@@ -215,15 +218,24 @@ namespace ConsoleAdministratorService.Network.TSM
                 _uploadConfigSize = Converter.GetUInt(configLength, 0);
 
                 Logger.Info($"{this}: Header Message Received");
+                _uploadConfig.Clear();
+                // The configuration may follow the header in the same read
+                if (bytes.Length > 5)
+                    ProcessDataReceived(bytes[5..]);
             }
             else if (_expectConfigUpload)
             {
+                // A large configuration comes in several reads
+                _uploadConfig.AddRange(bytes);
+                if (_uploadConfig.Count < _uploadConfigSize)
+                    return;
+
                 Logger.Info($"{this}: Obtained Upload Config File");
                 _expectConfigUpload = false;
-                int configSize = (int)Math.Min(_uploadConfigSize, (uint)bytes.Length);
+                int configSize = (int)Math.Min(_uploadConfigSize, (uint)_uploadConfig.Count);
                 Byte[] config = new byte[configSize];
-                Array.Copy(bytes, 0, config, 0, configSize);
-                var tsmConfiguration = TSMConfigurationBuilder.Deserialize(bytes);
+                _uploadConfig.CopyTo(0, config, 0, configSize);
+                var tsmConfiguration = TSMConfigurationBuilder.Deserialize(config);
                 ConfigurationUpdated?.Invoke(this, tsmConfiguration);
             }
             else if (_expectTdaData)
@@ -650,7 +662,7 @@ namespace ConsoleAdministratorService.Network.TSM
             using (var ms = new System.IO.MemoryStream())
             {
                 message.Serialize(ms);
-                var buffer = ms.GetBuffer();
+                var buffer = ms.ToArray();
                 Send(buffer);
             }
         }

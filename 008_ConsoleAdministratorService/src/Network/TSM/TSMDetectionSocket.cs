@@ -37,12 +37,14 @@ namespace ConsoleAdministratorService.Network.TSM
 
 			try
 			{
-				_socket = new UdpClient(_config.PingPort)
+				_socket = new UdpClient(AddressFamily.InterNetwork)
 				{
 					MulticastLoopback = true,
 					Ttl = Convert.ToInt16(_config.PingResponseTTL)
 				};
+				// Address reuse counts only when set before the bind
 				_socket.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
+				_socket.Client.Bind(new IPEndPoint(IPAddress.Any, _config.PingPort));
 				_socket.JoinMulticastGroup(IPAddress.Parse(_config.PingMcastIP), bindInterfaceIP);
 
 				_socket.BeginReceive(OnDataReceived, _socket);
@@ -77,6 +79,12 @@ namespace ConsoleAdministratorService.Network.TSM
 			catch (Exception e) when (e is ObjectDisposedException || e is SocketException { SocketErrorCode: SocketError.OperationAborted })
 			{
 				Logger.Info("UDP Detection Socket Closed");
+			}
+			catch (SocketException e)
+			{
+				// Another socket error, such as an unreachable peer: keep listening
+				Logger.Error(e);
+				socket.BeginReceive(OnDataReceived, socket);
 			}
 		}
 

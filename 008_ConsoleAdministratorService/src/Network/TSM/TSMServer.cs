@@ -92,7 +92,13 @@ namespace ConsoleAdministratorService.Network.TSM
 			if (_tcpInterfacer != null)
 			{
 				_tcpInterfacer.StopServerAsync();
-				_tcpInterfacer.Clients.Clear();
+				lock (_tcpInterfacer.Clients)
+				{
+					// Closing a connection also ends its client's Process loop
+					foreach (var client in _tcpInterfacer.Clients)
+						client.Close();
+					_tcpInterfacer.Clients.Clear();
+				}
 			}
 		}
 
@@ -107,7 +113,9 @@ namespace ConsoleAdministratorService.Network.TSM
 		{
 			bool clientDropped = false;
 
-			var targetClient = _clients.FirstOrDefault(c => c.RemoteEndpoint != null
+			TSMClient targetClient;
+			lock (_clients)
+				targetClient = _clients.FirstOrDefault(c => c.RemoteEndpoint != null
 															&& c.RemoteEndpoint == client.Client.RemoteEndPoint as IPEndPoint);
 			if (targetClient != null)
 				 clientDropped = await targetClient.Process(_certificate);
@@ -122,6 +130,7 @@ namespace ConsoleAdministratorService.Network.TSM
 
 		private void HandleClientConnected(object sender, NotifyCollectionChangedEventArgs e)
 		{
+			lock (_clients)
 			switch (e.Action)
 			{
 				case NotifyCollectionChangedAction.Add:

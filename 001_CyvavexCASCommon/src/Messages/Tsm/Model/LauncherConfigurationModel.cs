@@ -64,6 +64,7 @@ namespace Cyvavex.CAS.Common.Messages.Tsm.Model
             DefaultFile = model.DefaultFile;
             LastLaunchedFile = model.LastLaunchedFile;
             LastWrittenDesignArchive = model.LastWrittenDesignArchive;
+            ExecutablePath = model.ExecutablePath;
         }
 
         public bool ShowLocalDesigns { get; set; }

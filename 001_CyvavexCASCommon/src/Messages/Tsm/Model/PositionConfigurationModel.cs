@@ -91,6 +91,7 @@ namespace Cyvavex.CAS.Common.Messages.Tsm.Model
             Hardware = new HardwareConfigurationModel(model.Hardware);
             CSoftVersion = model.CSoftVersion;
             CSoftChecksum = model.CSoftChecksum;
+            SerialNumber = model.SerialNumber;
             CSoftServiceVersion = model.CSoftServiceVersion;
         }
     }
