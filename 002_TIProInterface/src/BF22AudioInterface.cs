@@ -515,8 +515,9 @@ namespace TIProInterface
                 if (ret != 0)
                     Logger.Error($"HIDHandsetGetMicrophoneCompression failed. Result={ret}");
 
-                // Any nonzero reply reports on; the seed 0 reports off if the read fails.
-                return result != 0;
+                // Only an exact 0x11 reads as on, as with the gooseneck; the seed 0 reports off if
+                // the read fails.
+                return result == (int)MicCompressionState.On;
             }
 
             set

@@ -54,7 +54,7 @@ namespace TIProInterface
                 }
                 else if (Key == KeyNumber.Star)
                 {
-                    return ".";
+                    return "*";
                 }
                 else if (Key == KeyNumber.Pound)
                 {

@@ -66,6 +66,8 @@ namespace TIProInterface
             int nbTelephonyDevices = NativeMethods.HIDGetNumOfDetectedTelephonyDevices();
             if (nbTelephonyDevices > 0)
             {
+                // Initialized unless a registration below fails
+                initialized = true;
                 for (int i = 0; i < nbTelephonyDevices; i++)
                 {
                     // Register callback: callback for telephonyContent and callback for setStatus

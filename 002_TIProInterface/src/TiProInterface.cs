@@ -91,13 +91,15 @@ namespace TIProInterface
 				{
 					Logger.Error("HIDDetectTelephonyDevices() failed. Result=" + result + ". Retrying in 1s");
 					// A due time of 1000 ms with period Infinite fires once, and each failure
-					// schedules a fresh timer.
+					// schedules a fresh timer in place of the spent one.
+					_moduleIntializationTimer?.Dispose();
 					_moduleIntializationTimer = new System.Threading.Timer(InitializeModules, null, 1000, System.Threading.Timeout.Infinite);
 				}
 			}
 			else
 			{
 				Logger.Error("HIDEnumerateModules() failed. Result=" + result + ". Retrying in 1s");
+				_moduleIntializationTimer?.Dispose();
 				_moduleIntializationTimer = new System.Threading.Timer(InitializeModules, null, 1000, System.Threading.Timeout.Infinite);
 			}
 		}

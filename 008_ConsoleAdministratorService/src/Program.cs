@@ -318,6 +318,9 @@ namespace ConsoleAdministratorService
 
             _clientService.ConfigurationUpdated += OnConfigurationUpdated;
 
+            // A restart runs this again: fresh holders, so that each handler is added once
+            _audioSettings.Gooseneck = new AudioSettings.GoodneckMicSettingsChangedEvents();
+            _audioSettings.Handset = new AudioSettings.HandsetSettingsChangedEvents();
             _audioSettings.Gooseneck.MicrophoneLevelChanged += SetMicrophoneLevel;
             _audioSettings.Gooseneck.MicrophoneDistanceChanged += SetMicrophoneDistance;
             _audioSettings.Gooseneck.MicrophoneEnvironmentChanged += SetMicrophoneEnvironment;
@@ -452,8 +455,8 @@ namespace ConsoleAdministratorService
                     }
                     else if (!@interface.UseDHCP && adapter.IPv4Interface.DHCPEnable)
                     {
+                        // No restart for this adapter; one that an earlier adapter needs still happens
                         Logger.Info($"Adapter[{adapter.AdapterName} ] Disabling DHCP. (no restart needed)");
-                        restartRequired = false;
                         adapaterManager.NetshStaticSetIP(@interface.IP, @interface.SubnetMask, @interface.DefaultGateway, adapter.AdapterName);
                     }
                 }
@@ -694,7 +697,8 @@ namespace ConsoleAdministratorService
             appLauncher.LaunchApplication(@"C:\Windows\System32\cmd.exe", @"/c rd /S /Q C:\Windows\SoftwareDistribution", ConsoleAdministratorService.Utilities.ApplicationLauncher.Role.RunAsService);
             appLauncher.LaunchApplication(@"C:\Windows\System32\cmd.exe", @"/c net start wuauserv", ConsoleAdministratorService.Utilities.ApplicationLauncher.Role.RunAsService);
             
-            PowerShell.Create().AddCommand("Clear-RecycleBin").AddParameter("-Force").Invoke();
+            using (var powerShell = PowerShell.Create())
+                powerShell.AddCommand("Clear-RecycleBin").AddParameter("-Force").Invoke();
 
             DesignDataFileManager.DeleteAllCposiFiles(Logger);
         }

@@ -224,15 +224,21 @@ namespace AtlasServer
                 response.Result = DesignResult.Success;
                 response.Length = new FileInfo(path).Length;
             }
-            Send(response);
-            if (response.Result == DesignResult.Success)
+            if (response.Result != DesignResult.Success)
             {
-                // The service reads the data only once it has handled the response, so the data waits a second.
-                Thread.Sleep(1000);
-                var data = File.ReadAllBytes(path);
-                lock (this)
-                    _stream.Write(data, 0, data.Length);
+                Send(response);
+                return;
             }
+            // The data follows the response in the same write; the service reads it up to the length announced.
+            using (var memory = new MemoryStream())
+            {
+                new Message(response).Serialize(memory);
+                var data = File.ReadAllBytes(path);
+                memory.Write(data, 0, data.Length);
+                lock (this)
+                    _stream.Write(memory.GetBuffer(), 0, (int)memory.Length);
+            }
+            Console.WriteLine("Sent " + response);
         }
 
         private void Send(MessageBase message)

@@ -28,7 +28,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         public string ExtensionList { get; }
     }
 
-    public class CommonOpenFileDialog
+    public class CommonOpenFileDialog : System.IDisposable
     {
         public bool EnsureFileExists { get; set; }
 
@@ -48,6 +48,11 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
                 return CommonFileDialogResult.Cancel;
             FileName = dialog.FileName;
             return CommonFileDialogResult.Ok;
+        }
+
+        /// <summary>WPF's dialog holds nothing once shown.</summary>
+        public void Dispose()
+        {
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using Cyvavex.CAS.Common.Messages.Client;
 using Cyvavex.CAS.Common.Messages.Common;
@@ -23,6 +24,20 @@ namespace ConsoleAdministratorService.Tests
                 Assert.True(response.Model.ConnectedToCMSAtlas);
                 Assert.Equal(new[] { "Dispatcher" }, response.Model.CMSLaunchSettings.RoleAndPIN.RoleList);
                 Assert.Equal(new[] { "operator" }, response.Model.CMSLaunchSettings.RoleAndPIN.UsersInRole);
+            }
+        }
+
+        [Fact]
+        public void LauncherConfigurationRequestsAtTheSameTimeAreBothAnswered()
+        {
+            using (var first = new TestClient())
+            using (var second = new TestClient())
+            {
+                first.Send(new LauncherConfigurationRequest());
+                second.Send(new LauncherConfigurationRequest());
+
+                Assert.Equal(new[] { "Dispatcher" }, first.Next<LauncherConfigurationResponse>().Model.CMSLaunchSettings.RoleAndPIN.RoleList);
+                Assert.Equal(new[] { "Dispatcher" }, second.Next<LauncherConfigurationResponse>().Model.CMSLaunchSettings.RoleAndPIN.RoleList);
             }
         }
 
@@ -134,12 +149,16 @@ namespace ConsoleAdministratorService.Tests
             using (var client = new TestClient())
             {
                 var model = client.Request<PositionConfigurationResponse>(new PositionConfigurationRequest()).Model;
-                model.Directory.AudioRecordingDirectory = Path.Combine(Path.GetTempPath(), "recordings");
+                // deep enough that request and reply each take several reads
+                var directory = Path.Combine(Path.GetTempPath(), "recordings", Path.Combine(Enumerable.Repeat("archive", 3000).ToArray()));
+                model.Directory.AudioRecordingDirectory = directory;
                 client.Send(new ChangePositionConfigurationRequest { Model = model });
 
                 var response = client.Request<PositionConfigurationResponse>(new PositionConfigurationRequest());
+                model.Directory.AudioRecordingDirectory = Path.Combine(Path.GetTempPath(), "recordings");
+                client.Send(new ChangePositionConfigurationRequest { Model = model });
 
-                Assert.Equal(model.Directory.AudioRecordingDirectory, response.Model.Directory.AudioRecordingDirectory);
+                Assert.Equal(directory, response.Model.Directory.AudioRecordingDirectory);
             }
         }
 
@@ -175,11 +194,12 @@ namespace ConsoleAdministratorService.Tests
                 client.Send(new HardwareKeyEventSubscriptionRequest { Active = true });
                 client.Request<ConnectionStateUpdate>(new ConnectionStateSubscriptionRequest { Target = ConnectionStateSubscriptionTarget.Atlas });
                 StubPressKey(183, 1);
-
                 var key = client.Next<HardwareKeyPressedEvent>();
+                StubPressKey(186, 1);
 
                 Assert.Equal("7", key.Key);
                 Assert.Equal(HardwareKeyPressedEvent.KeyState.Down, key.State);
+                Assert.Equal("*", client.Next<HardwareKeyPressedEvent>().Key);
             }
         }
     }

@@ -137,7 +137,10 @@ namespace ConsoleAdministratorService.Tests
             Assert.Equal((byte)TsmConfigurationMessage.ErrorCode.Success, Read(stream, 5)[0]);
             stream.Write(header);
             System.Threading.Thread.Sleep(200);
-            stream.Write(data);
+            // a configuration may come in several reads
+            stream.Write(data, 0, data.Length / 2);
+            System.Threading.Thread.Sleep(200);
+            stream.Write(data, data.Length / 2, data.Length - data.Length / 2);
 
             Assert.Equal((byte)TsmConfigurationMessage.ErrorCode.Success, Read(stream, 5)[0]);
             // the reply goes out before the settings are saved; the connection's next reply comes after

@@ -368,8 +368,8 @@ namespace Console_Launcher_App.Services
         }
 
         /// <summary>
-        /// Handlers are removed first so no further events fire during or after closing; Close is
-        /// called only while the client reports Connected.
+        /// Handlers are removed first so no further events fire during or after closing; Close also
+        /// ends a client that is between connections and would otherwise reconnect.
         /// </summary>
         public void Stop()
         {
@@ -377,10 +377,7 @@ namespace Console_Launcher_App.Services
             client.SocketStateChanged -= OnSocketStateChangedAsync;
             client.ConnectionCompleted -= OnConnectionCompleted;
 
-            if (client.Connected)
-            {
-                client.Close();
-            }            
+            client.Close();
         }
 
     }

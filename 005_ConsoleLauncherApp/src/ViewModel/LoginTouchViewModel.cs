@@ -183,7 +183,9 @@ namespace Console_Launcher_App.ViewModel
             }
             else
             {
-                SelectedUser = null;
+                // The setter ignores null, so the previous role's user is cleared here
+                _selectedUser = null;
+                this.RaisePropertyChanged(nameof(SelectedUser));
             }
         }
 
@@ -258,8 +260,8 @@ namespace Console_Launcher_App.ViewModel
             get => _selectedUser;
             set
             {
-                // As with SelectedRole, null is ignored. An empty user list in OnUserListChanged
-                // therefore leaves the previous user selected.
+                // As with SelectedRole, null is ignored; OnUserListChanged clears the selection
+                // itself for an empty user list.
                 if (value != null)
                 {
                     _selectedUser = value;

@@ -55,7 +55,7 @@ namespace Console_Launcher_App.Views
 
         private void Browse_Click(object sender, RoutedEventArgs e)
         {
-            var dialog = new Microsoft.WindowsAPICodePack.Dialogs.CommonOpenFileDialog() { EnsureFileExists = true };
+            using var dialog = new Microsoft.WindowsAPICodePack.Dialogs.CommonOpenFileDialog() { EnsureFileExists = true };
             dialog.Filters.Add(new Microsoft.WindowsAPICodePack.Dialogs.CommonFileDialogFilter("C-Soft Designer Files", "*.veg, *.tda"));
             dialog.Filters.Add(new Microsoft.WindowsAPICodePack.Dialogs.CommonFileDialogFilter("C-Soft Design", "*.veg"));
             dialog.Filters.Add(new Microsoft.WindowsAPICodePack.Dialogs.CommonFileDialogFilter("Cyvavex Design Archive", "*.tda"));

@@ -45,9 +45,10 @@ namespace ConsoleAdministratorService.Configuration
 
         internal bool RequiresRestart(Cyvavex.CAS.Common.Messages.Tsm.Model.CMSConnectionConfigurationModel cmsConnectionSettings)
         {
+            // The same rules as CopyValidParameters: no address or port keeps the current one
             return ConnectToCMS != cmsConnectionSettings.ConnectToCMS
-                || ConnectionIP != cmsConnectionSettings.ConnectionIP
-                || AtlasPort != cmsConnectionSettings.AtlasPort;
+                || (null != cmsConnectionSettings.ConnectionIP && ConnectionIP != cmsConnectionSettings.ConnectionIP)
+                || (cmsConnectionSettings.AtlasPort > 0 && AtlasPort != cmsConnectionSettings.AtlasPort);
         }
 
         internal void CopyValidParameters(CmsConnectionSettings newSettings)
@@ -127,9 +128,10 @@ namespace ConsoleAdministratorService.Configuration
 
         internal bool RequiresRestart(CMSConnectionConfigurationModel cmsConfigModel)
         {
+            // The same rules as CopyValidParameters: no address or port keeps the current one
             return ConnectToCMS != cmsConfigModel.ConnectToCMS
-                || ConnectionIP != cmsConfigModel.Address
-                || AtlasPort != cmsConfigModel.AtlasPort;
+                || (null != cmsConfigModel.Address && ConnectionIP != cmsConfigModel.Address)
+                || (cmsConfigModel.AtlasPort > 0 && AtlasPort != cmsConfigModel.AtlasPort);
         }
     }
 }

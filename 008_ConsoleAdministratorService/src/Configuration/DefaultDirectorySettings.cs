@@ -92,14 +92,22 @@ namespace ConsoleAdministratorService.Configuration
             return changed;
         }
 
+        /// <summary>
+        /// The same rule as CopyValidParameters: an empty value is not sent and keeps the current one.
+        /// </summary>
+        private static bool Differs(string current, string incoming)
+        {
+            return !string.IsNullOrEmpty(incoming) && incoming != current;
+        }
+
         internal bool RequiresRestart(DirectoryConfigurationModel defaultDirectorySettings)
         {
-            return AudioRecordingDirectory != defaultDirectorySettings.AudioRecordingDirectory ||
-                ImageDirectory != defaultDirectorySettings.ImageDirectory ||
-                SoundsDirectory != defaultDirectorySettings.SoundsDirectory ||
-                GpsDirectory != defaultDirectorySettings.GpsDirectory ||
-                CrossmutePath != defaultDirectorySettings.CrossmutePath ||
-                CrossmuteFileContents != defaultDirectorySettings.CrossmuteFileContents;
+            return Differs(AudioRecordingDirectory, defaultDirectorySettings.AudioRecordingDirectory) ||
+                Differs(ImageDirectory, defaultDirectorySettings.ImageDirectory) ||
+                Differs(SoundsDirectory, defaultDirectorySettings.SoundsDirectory) ||
+                Differs(GpsDirectory, defaultDirectorySettings.GpsDirectory) ||
+                Differs(CrossmutePath, defaultDirectorySettings.CrossmutePath) ||
+                Differs(CrossmuteFileContents, defaultDirectorySettings.CrossmuteFileContents);
         }
 
         internal bool CopyValidParameters(Cyvavex.CAS.Common.Messages.Client.Model.DirectoryConfigurationModel dcm)
@@ -146,12 +154,12 @@ namespace ConsoleAdministratorService.Configuration
 
         internal bool RequiresRestart(Cyvavex.CAS.Common.Messages.Client.Model.DirectoryConfigurationModel defaultDirectorySettings)
         {
-            return AudioRecordingDirectory != defaultDirectorySettings.AudioRecordingDirectory ||
-                ImageDirectory != defaultDirectorySettings.ImageDirectory ||
-                SoundsDirectory != defaultDirectorySettings.SoundsDirectory ||
-                GpsDirectory != defaultDirectorySettings.GpsDirectory ||
-                CrossmutePath != defaultDirectorySettings.CrossmutePath ||
-                CrossmuteFileContents != defaultDirectorySettings.CrossmuteFileContents;
+            return Differs(AudioRecordingDirectory, defaultDirectorySettings.AudioRecordingDirectory) ||
+                Differs(ImageDirectory, defaultDirectorySettings.ImageDirectory) ||
+                Differs(SoundsDirectory, defaultDirectorySettings.SoundsDirectory) ||
+                Differs(GpsDirectory, defaultDirectorySettings.GpsDirectory) ||
+                Differs(CrossmutePath, defaultDirectorySettings.CrossmutePath) ||
+                Differs(CrossmuteFileContents, defaultDirectorySettings.CrossmuteFileContents);
         }
     }
 }

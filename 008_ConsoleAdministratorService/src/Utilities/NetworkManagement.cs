@@ -162,7 +162,7 @@ namespace ConsoleAdministratorService.Utilities
                         {
                             if (gw.Address.AddressFamily != AddressFamily.InterNetworkV6)
                             {
-                                break;
+                                continue;
                             }
                             ai.IPv6Interface.DefaultGateway = gw.Address.ToString();
                             break;
@@ -201,12 +201,13 @@ namespace ConsoleAdministratorService.Utilities
                 return;
             }
 
-            Process proc = new Process();
+            using Process proc = new Process();
             string arguments = string.Format(CultureInfo.CurrentUICulture, "interface ip set address \"{0}\" static {1} {2} {3} 1", adapterName, unitIP, subnet, gateway);
 
             ProcessStartInfo procStartInfo = new ProcessStartInfo("netsh", arguments);
             proc.StartInfo = procStartInfo;
             proc.Start();
+            proc.WaitForExit();
         }
 
         public void NetshSetDNS(string adapterName, string dns1, string dns2, string dns3)
@@ -216,7 +217,7 @@ namespace ConsoleAdministratorService.Utilities
                 return;
             }
 
-            Process proc = new Process();
+            using Process proc = new Process();
             string arguments;
             if (dns1 != "0.0.0.0" && IsSafeAddress(dns1))
             {
@@ -224,6 +225,7 @@ namespace ConsoleAdministratorService.Utilities
                 ProcessStartInfo procStartInfo = new ProcessStartInfo("netsh", arguments);
                 proc.StartInfo = procStartInfo;
                 proc.Start();
+                proc.WaitForExit();
             }
 
             if (dns2 != "0.0.0.0" && IsSafeAddress(dns2))
@@ -232,6 +234,7 @@ namespace ConsoleAdministratorService.Utilities
                 ProcessStartInfo procStartInfo = new ProcessStartInfo("netsh", arguments);
                 proc.StartInfo = procStartInfo;
                 proc.Start();
+                proc.WaitForExit();
             }
 
             if (dns3 != "0.0.0.0" && IsSafeAddress(dns3))
@@ -240,6 +243,7 @@ namespace ConsoleAdministratorService.Utilities
                 ProcessStartInfo procStartInfo = new ProcessStartInfo("netsh", arguments);
                 proc.StartInfo = procStartInfo;
                 proc.Start();
+                proc.WaitForExit();
             }
         }
 
@@ -250,17 +254,19 @@ namespace ConsoleAdministratorService.Utilities
                 return;
             }
 
-            Process proc = new Process();
+            using Process proc = new Process();
             string arguments = string.Format(CultureInfo.CurrentUICulture, "interface ip set address \"{0}\" dhcp", adapterName);
 
             ProcessStartInfo procStartInfo = new ProcessStartInfo("netsh", arguments);
             proc.StartInfo = procStartInfo;
             proc.Start();
+            proc.WaitForExit();
 
             arguments = string.Format(CultureInfo.CurrentUICulture, "interface ip set dns \"{0}\" dhcp", adapterName);
             procStartInfo = new ProcessStartInfo("netsh", arguments);
             proc.StartInfo = procStartInfo;
             proc.Start();
+            proc.WaitForExit();
         }
     }
 }

@@ -96,7 +96,7 @@ namespace ConsoleAdministratorService.Utilities
                                                       || currentSettings.IPv4Interface.DNS2 != newSettings.IPv4Interface.DNS2
                                                       || currentSettings.IPv4Interface.DNS3 != newSettings.IPv4Interface.DNS3))
             {
-                _network.NetshSetDNS(newSettings.AdapterName, newSettings.IPv4Interface.DNS1, newSettings.IPv4Interface.DNS2, newSettings.IPv4Interface.DNS3);
+                _network.NetshSetDNS(currentSettings.AdapterName, newSettings.IPv4Interface.DNS1, newSettings.IPv4Interface.DNS2, newSettings.IPv4Interface.DNS3);
             }
         }
     }
