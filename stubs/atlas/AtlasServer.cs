@@ -224,28 +224,18 @@ namespace AtlasServer
                 response.Result = DesignResult.Success;
                 response.Length = new FileInfo(path).Length;
             }
-            if (response.Result != DesignResult.Success)
-            {
-                Send(response);
-                return;
-            }
             // The data follows the response in the same write; the service reads it up to the length announced.
-            using (var memory = new MemoryStream())
-            {
-                new Message(response).Serialize(memory);
-                var data = File.ReadAllBytes(path);
-                memory.Write(data, 0, data.Length);
-                lock (this)
-                    _stream.Write(memory.GetBuffer(), 0, (int)memory.Length);
-            }
-            Console.WriteLine("Sent " + response);
+            Send(response, response.Result == DesignResult.Success ? File.ReadAllBytes(path) : null);
         }
 
-        private void Send(MessageBase message)
+        /// <summary>Sends the message, and the data that follows it if any, in one write.</summary>
+        private void Send(MessageBase message, byte[] data = null)
         {
             using (var memory = new MemoryStream())
             {
                 new Message(message).Serialize(memory);
+                if (data != null)
+                    memory.Write(data, 0, data.Length);
                 lock (this)
                 {
                     _stream.Write(memory.GetBuffer(), 0, (int)memory.Length);

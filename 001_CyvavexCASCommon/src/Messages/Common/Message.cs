@@ -253,12 +253,13 @@ namespace Cyvavex.CAS.Common.Messages.Common
         public static bool TryTake(List<byte> received, out MessageBase message)
         {
             message = null;
-            var end = System.Runtime.InteropServices.CollectionsMarshal.AsSpan(received).IndexOf(EndTag);
+            var bytes = System.Runtime.InteropServices.CollectionsMarshal.AsSpan(received);
+            var end = bytes.IndexOf(EndTag);
             if (end < 0)
                 return false;
 
             end += EndTag.Length;
-            var messages = Deserialize(received.GetRange(0, end).ToArray());
+            var messages = Deserialize(bytes[..end].ToArray());
             received.RemoveRange(0, end);
             message = messages.Count > 0 ? messages[0] : null;
             return true;
