@@ -66,11 +66,11 @@ namespace Cyvavex.CAS.Client
                 {
                     var connectTask = _client.ConnectAsync("localhost", 8872);
 
-                    Task r = _cancelTokenSource.Token.WhenCanceled();
+                    Task cancelTask = _cancelTokenSource.Token.WhenCanceled();
 
                     // If the token task finishes first, the break below leaves the loop without
                     // waiting for the connect.
-                    if (await Task.WhenAny(new[] { connectTask, r }) == connectTask)
+                    if (await Task.WhenAny(new[] { connectTask, cancelTask }) == connectTask)
                     {
                         // A connect that finishes without a connected socket is retried at once,
                         // with no delay.
@@ -84,7 +84,7 @@ namespace Cyvavex.CAS.Client
                             ConnectionCompleted?.Invoke(this, new EventArgs());
                         });
 
-                        _workerTask = Task<bool>.Run(() =>
+                        _workerTask = Task.Run(() =>
                         {
                             return Listen();
                         });
@@ -139,10 +139,10 @@ namespace Cyvavex.CAS.Client
                         received.AddRange(receiveBuffer);
 
                         Console.WriteLine(Encoding.Default.GetString(receiveBuffer));
-                        while (Message.TryTake(received, out MessageBase xMsgBase))
+                        while (Message.TryTake(received, out MessageBase receivedMessage))
                         {
-                            if (xMsgBase != null)
-                                MessageReceived?.Invoke(this, new MessageEventArgs() { Message = xMsgBase });
+                            if (receivedMessage != null)
+                                MessageReceived?.Invoke(this, new MessageEventArgs() { Message = receivedMessage });
                             else
                                 Logger.Error("Error: Unable to deserialize messages. Length=" + bytesReceived);
                         }
