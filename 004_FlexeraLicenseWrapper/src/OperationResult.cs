@@ -37,8 +37,8 @@ namespace FlexeraLicenseWrapper
             /// </summary>
             Success = 0,
             /// <summary>
-            /// In the shown code these codes are only compared for equality, never ordered or
-            /// combined, so their numeric spacing carries no meaning here. InputTypeMismatch,
+            /// These codes are only compared for equality, never ordered or combined, so their
+            /// numeric spacing carries no meaning here. InputTypeMismatch,
             /// MachineTypeMismatch and HostIDMismatch are also set directly by LicenseInterface,
             /// not only returned from the API.
             /// </summary>
