@@ -100,7 +100,7 @@ namespace TIProInterface
             {
                 // Only codes 0x00 to 0x0A pass; for example, 0x0B is logged as a warning and the
                 // device is left untouched, so the caller gets no error back.
-                if (value >= 0x00 && value <= 0x0A)
+                if (value >= (int)HandsetSpeakerLevelIncrement.P4 && value <= (int)HandsetSpeakerLevelIncrement.M7)
                 {
                     //Set the Speaker Level
                     int result = NativeMethods.HIDBF07SetHandsetSpeakerLevel(value);
@@ -139,7 +139,7 @@ namespace TIProInterface
             {
                 // Accepts 0x10 to 0x1E only; a caller passing a zero-based level such as 5 is
                 // rejected with a warning.
-                if (value >= 0x10 && value <= 0x1E)
+                if (value >= (int)MicrophoneLevel.P3 && value <= (int)MicrophoneLevel.M11)
                 {
                     //Set the Microphone Level
                     int result = NativeMethods.HIDBF07SetMicrophoneLevel(value, BF07_DEVICE_HANDSET);
@@ -174,7 +174,7 @@ namespace TIProInterface
 
             set
             {
-                if (value >= 0x10 && value <= 0x1E)
+                if (value >= (int)MicrophoneLevel.P3 && value <= (int)MicrophoneLevel.M11)
                 {
                     //Set the Microphone Level
                     int result = NativeMethods.HIDBF07SetMicrophoneLevel(value, BF07_DEVICE_HANDSFREE);

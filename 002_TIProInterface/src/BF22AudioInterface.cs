@@ -141,7 +141,7 @@ namespace TIProInterface
             {
                 // Range 0x00 to 0x0A, as on BF07; both the set and the store calls run, the store
                 // even after a failed set.
-                if (value >= 0x00 && value <= 0x0A)
+                if (value >= (int)HandsetSpeakerLevelIncrement.P2 && value <= (int)HandsetSpeakerLevelIncrement.M8)
                 {
                     //Set the Active Speaker Level
                     int result = NativeMethods.HIDHandsetSetSpeakerLevel(HANDSET_INDEX, value);

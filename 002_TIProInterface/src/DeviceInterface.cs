@@ -48,16 +48,16 @@ namespace TIProInterface
                 switch (errorCode)
                 {
                     // On success the decoded, upper-cased text is returned as is.
-                    case 0: //(NativeMethods.HID_SERIAL_OK):
+                    case NativeMethods.API_ERR_None:
                     {
                         serial = result;
                     }
                         break;
-                    case 6: // (NativeMethods.HID_SERIAL_DEVICE_NOT_FOUND):
+                    case NativeMethods.API_ERR_Unknown:
                         serial = "Error Retrieving Serial Number";
                         Logger.Error(message: "HIDGetCustomSerialNumber() failed. Error=Unknown");
                         break;
-                    case 48: // (NativeMethods.HID_SERIAL_DEVICE_NOT_SET):
+                    case NativeMethods.API_ERR_NoStringDescriptor:
                         serial = "Serial number not set";
                         Logger.Error("HIDGetCustomSerialNumber() failed. Serial not set");
                         break;
@@ -78,7 +78,7 @@ namespace TIProInterface
             var buffer = new byte[NativeMethods.HIDMAX_SERIALNUMBER_LENGTH * 2]; //each char is 2 bytes in length including padding.
             var error = NativeMethods.HIDGetCustomSerialNumber(buffer, NativeMethods.HIDMAX_SERIALNUMBER_LENGTH);
             var serial = "";
-            if (error == 0)
+            if (error == NativeMethods.API_ERR_None)
             {
                 // Decoded as UTF-8, with trailing NULs trimmed, then upper-cased. On any error the
                 // serial stays empty, and SetSerialNumber reads that empty string as "not yet
@@ -117,7 +117,7 @@ namespace TIProInterface
             // when every character encodes as one byte.
             var bytes = Encoding.UTF8.GetBytes(serial);
             var error = NativeMethods.HIDSetCustomSerialNumber(bytes, (byte)bytes.Length);
-            if (error != 0)
+            if (error != NativeMethods.API_ERR_None)
             {
                 return $"Error: SetSerial() returned error code {error}";
             }

@@ -77,7 +77,7 @@ namespace TIProInterface
                         , KeyStatusCapturedCallback
                     );
                     // A failed registration is logged and the loop moves on to the next device.
-                    if (registerCallbackResult != 0)
+                    if (registerCallbackResult != NativeMethods.API_ERR_None)
                     {
                         Logger.Info($"Error: {nameof(registerCallbackResult)}={registerCallbackResult}");
                         initialized = false;
@@ -106,7 +106,7 @@ namespace TIProInterface
             try
             {
                 // If nUsage is custom button
-                if (nUsage >= 1 && nUsage <= 6)
+                if (nUsage >= 1 && nUsage <= MaxCustomButtons)
                 {
                     // Usage 1 gives button value 0 and usage 6 gives value 5, which is also the
                     // index into _customButtonState.
@@ -122,12 +122,12 @@ namespace TIProInterface
                 // If nUsage is DTMF Telephone key pressed
                 else if (nUsage >= 176 && nUsage <= 187)
                 {
-                            // Usage 176 maps to _0 and 187 to Pound; for example, 186 gives 10,
-                            // which is Star.
-                            var dtmfKey = (DTMFKeyPressedEventArgs.KeyNumber)(nUsage - 176);
-                            var keyState = pressed == 0 ? DTMFKeyPressedEventArgs.KeyState.Up : DTMFKeyPressedEventArgs.KeyState.Down;
-                            _dtmfKeyState[(short)dtmfKey] = keyState;
-                            DTMFKeyPressed?.Invoke(this, new DTMFKeyPressedEventArgs(dtmfKey, keyState));
+                    // Usage 176 maps to _0 and 187 to Pound; for example, 186 gives 10, which is
+                    // Star.
+                    var dtmfKey = (DTMFKeyPressedEventArgs.KeyNumber)(nUsage - 176);
+                    var keyState = pressed == 0 ? DTMFKeyPressedEventArgs.KeyState.Up : DTMFKeyPressedEventArgs.KeyState.Down;
+                    _dtmfKeyState[(short)dtmfKey] = keyState;
+                    DTMFKeyPressed?.Invoke(this, new DTMFKeyPressedEventArgs(dtmfKey, keyState));
                 }
             }
             catch (Exception e)

@@ -14,8 +14,8 @@ namespace TIProInterface
 	internal class NativeMethods
 	{
 		/// <summary>
-		/// Status codes for the native calls; the shown caller branches on API_ERR_None for success
-		/// and on API_ERR_NoDevicesDetected.
+		/// Status codes for the native calls; callers branch on API_ERR_None for success and on
+		/// API_ERR_NoDevicesDetected.
 		/// </summary>
 		internal const int API_ERR_None = 0;
 		internal const int API_ERR_WrongParameter = 1;

@@ -14,7 +14,7 @@ namespace TIProInterface
 	{
 		private readonly ILogger Logger;
 
-		private System.Threading.Timer _moduleIntializationTimer;
+		private System.Threading.Timer _moduleInitializationTimer;
 
 		public AudioInterface AudioInterface { get; private set; }
 
@@ -64,11 +64,9 @@ namespace TIProInterface
 
 				if (result == NativeMethods.API_ERR_None)
 				{
-					var response = KeyInterface.Initialize();
-
-					if (response)
+					if (KeyInterface.Initialize())
 					{
-						_moduleIntializationTimer?.Dispose();
+						_moduleInitializationTimer?.Dispose();
 					}
 
 					DeviceInterface.Initialize();
@@ -92,15 +90,15 @@ namespace TIProInterface
 					Logger.Error("HIDDetectTelephonyDevices() failed. Result=" + result + ". Retrying in 1s");
 					// A due time of 1000 ms with period Infinite fires once, and each failure
 					// schedules a fresh timer in place of the spent one.
-					_moduleIntializationTimer?.Dispose();
-					_moduleIntializationTimer = new System.Threading.Timer(InitializeModules, null, 1000, System.Threading.Timeout.Infinite);
+					_moduleInitializationTimer?.Dispose();
+					_moduleInitializationTimer = new System.Threading.Timer(InitializeModules, null, 1000, System.Threading.Timeout.Infinite);
 				}
 			}
 			else
 			{
 				Logger.Error("HIDEnumerateModules() failed. Result=" + result + ". Retrying in 1s");
-				_moduleIntializationTimer?.Dispose();
-				_moduleIntializationTimer = new System.Threading.Timer(InitializeModules, null, 1000, System.Threading.Timeout.Infinite);
+				_moduleInitializationTimer?.Dispose();
+				_moduleInitializationTimer = new System.Threading.Timer(InitializeModules, null, 1000, System.Threading.Timeout.Infinite);
 			}
 		}
 	}
