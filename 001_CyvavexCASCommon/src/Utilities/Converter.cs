@@ -11,7 +11,6 @@ using System;
 using System.IO;
 using System.Net;
 using System.Text;
-using Cyvavex.CAS.Common.Utilities;
 using NLog;
 
 namespace Cyvavex.CAS.Common.Utilities
@@ -78,7 +77,7 @@ namespace Cyvavex.CAS.Common.Utilities
 
         public static void SetShort(byte[] destination, int offset, short value)
         {
-            byte[] reg = BitConverter.GetBytes(IPAddress.HostToNetworkOrder((short)value));
+            byte[] reg = BitConverter.GetBytes(IPAddress.HostToNetworkOrder(value));
 
             for (int i = 0; i < 2; i++)
             {
@@ -104,7 +103,7 @@ namespace Cyvavex.CAS.Common.Utilities
 
         public static int GetInt(byte[] source, int offset)
         {
-            return (int)IPAddress.NetworkToHostOrder((int)BitConverter.ToUInt32(source, offset));
+            return IPAddress.NetworkToHostOrder((int)BitConverter.ToUInt32(source, offset));
         }
 
         public static int GetInt(Stream stream)
@@ -127,7 +126,7 @@ namespace Cyvavex.CAS.Common.Utilities
 
         public static void SetInt(byte[] destination, int offset, int value)
         {
-            byte[] rg = BitConverter.GetBytes(IPAddress.HostToNetworkOrder((int)value));
+            byte[] rg = BitConverter.GetBytes(IPAddress.HostToNetworkOrder(value));
 
             for (int i = 0; i < 4; i++)
             {
@@ -227,7 +226,7 @@ namespace Cyvavex.CAS.Common.Utilities
                 }
                 else
                 {
-                    destination[offset + i] = (byte)0;
+                    destination[offset + i] = 0;
                 }
             }
         }

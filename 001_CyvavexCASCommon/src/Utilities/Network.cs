@@ -86,20 +86,20 @@ namespace Cyvavex.CAS.Common.Utilities
         /// <returns>The network address as an IPAddress, e.g. 192.168.1.0 in the above example</returns>
         private static IPAddress GetNetworkAddress(IPAddress address, IPAddress subnetMask)
         {
-            byte[] ipAdressBytes = address.GetAddressBytes();
+            byte[] ipAddressBytes = address.GetAddressBytes();
             byte[] subnetMaskBytes = subnetMask.GetAddressBytes();
 
             // An IPv4 address paired with an IPv6 one has 4 against 16 bytes and throws here;
             // IsInSameSubnet passes that exception on to its caller.
-            if (ipAdressBytes.Length != subnetMaskBytes.Length)
+            if (ipAddressBytes.Length != subnetMaskBytes.Length)
                 throw new ArgumentException("Lengths of IP address and subnet mask do not match.");
 
-            byte[] broadcastAddress = new byte[ipAdressBytes.Length];
-            for (int i = 0; i < broadcastAddress.Length; i++)
+            byte[] networkAddress = new byte[ipAddressBytes.Length];
+            for (int i = 0; i < networkAddress.Length; i++)
             {
-                broadcastAddress[i] = (byte)(ipAdressBytes[i] & (subnetMaskBytes[i]));
+                networkAddress[i] = (byte)(ipAddressBytes[i] & (subnetMaskBytes[i]));
             }
-            return new IPAddress(broadcastAddress);
+            return new IPAddress(networkAddress);
         }
         /// <summary>
         /// Uses 2 ip addresses and 1 subnet mask to decides if the ip addresses are in the same subnet; 
@@ -258,7 +258,7 @@ namespace Cyvavex.CAS.Common.Utilities
         internal enum EFileAccess : uint
         {
             //
-            // Standart Section
+            // Standard Section
             //
 
             AccessSystemSecurity = 0x1000000,   // AccessSystemAcl access type
