@@ -319,7 +319,7 @@ namespace ConsoleAdministratorService
             _clientService.ConfigurationUpdated += OnConfigurationUpdated;
 
             // A restart runs this again: fresh holders, so that each handler is added once
-            _audioSettings.Gooseneck = new AudioSettings.GoodneckMicSettingsChangedEvents();
+            _audioSettings.Gooseneck = new AudioSettings.GooseneckMicSettingsChangedEvents();
             _audioSettings.Handset = new AudioSettings.HandsetSettingsChangedEvents();
             _audioSettings.Gooseneck.MicrophoneLevelChanged += SetMicrophoneLevel;
             _audioSettings.Gooseneck.MicrophoneDistanceChanged += SetMicrophoneDistance;

@@ -96,7 +96,7 @@ namespace ConsoleAdministratorService.Configuration
         public bool? HandsetCompression { get; set; }
    
         internal HandsetSettingsChangedEvents Handset = new HandsetSettingsChangedEvents();
-        internal GoodneckMicSettingsChangedEvents Gooseneck = new GoodneckMicSettingsChangedEvents();
+        internal GooseneckMicSettingsChangedEvents Gooseneck = new GooseneckMicSettingsChangedEvents();
 
         internal class HandsetSettingsChangedEvents
         {
@@ -107,7 +107,7 @@ namespace ConsoleAdministratorService.Configuration
             internal EventHandler<bool> MicrophoneCompressionChanged;
         }
 
-        internal class GoodneckMicSettingsChangedEvents
+        internal class GooseneckMicSettingsChangedEvents
         {
             internal EventHandler<int> MicrophoneLevelChanged;
             internal EventHandler<int> MicrophoneDistanceChanged;

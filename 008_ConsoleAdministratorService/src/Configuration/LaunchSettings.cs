@@ -29,7 +29,7 @@ namespace ConsoleAdministratorService.Configuration
 
 #endregion private variables
 
-        #region public poperties
+        #region public properties
         public string DefaultFile { get => defaultFile; set => defaultFile = value; }
         public string LastLaunchedFile { get => lastLaunchedFile; set => lastLaunchedFile = value; }
         public string ExecutablePath { get => executablePath; set => executablePath = value;}
@@ -39,7 +39,7 @@ namespace ConsoleAdministratorService.Configuration
 
         public List<String> LocalDesigns { get; set; } = new List<string>();
 
-        #endregion public poperties
+        #endregion public properties
 
         #region constructors
 

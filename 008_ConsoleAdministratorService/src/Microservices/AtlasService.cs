@@ -150,7 +150,7 @@ namespace ConsoleAdministratorService.Microservices
             switch (message)
             {
                 case LoginMessage lm:
-                    ProcessLoginRequestMesage(lm);
+                    ProcessLoginRequestMessage(lm);
                     break;
                 case LogoutMessage dlm:
                     _atlasClient.Send(dlm);
@@ -195,7 +195,7 @@ namespace ConsoleAdministratorService.Microservices
             return null;
         }
 
-        private void ProcessLoginRequestMesage(LoginMessage loginMessage)
+        private void ProcessLoginRequestMessage(LoginMessage loginMessage)
         {
             _lastLoggedInUsername = loginMessage.Username;
             _atlasClient.Send(loginMessage);

@@ -205,7 +205,7 @@ namespace ConsoleAdministratorService.Utilities
 
             //Open the access token associated with the process, all attributes are included, The values we need are basically that of TOKEN_QUERY and TOKEN_DUPLICATE.
             IntPtr phToken = IntPtr.Zero;
-            if (!NativeMethods.OpenProcessToken(hProcess, (int)NativeMethods.TOKEN_ELEVATION_TYPE.TOKEN_QUERY | (int)NativeMethods.TOKEN_ELEVATION_TYPE.TOKEN_DUPLICATE, ref phToken))
+            if (!NativeMethods.OpenProcessToken(hProcess, (int)NativeMethods.TOKEN_ACCESS.TOKEN_QUERY | (int)NativeMethods.TOKEN_ACCESS.TOKEN_DUPLICATE, ref phToken))
             {
                 int nError = Marshal.GetLastWin32Error();
                 Logger.Error("OpenProcessToken error: Code=" + nError);

@@ -30,7 +30,7 @@ namespace ConsoleAdministratorService
         }
 
         /// <summary>Access rights asked for when a process token is opened.</summary>
-        internal enum TOKEN_ELEVATION_TYPE
+        internal enum TOKEN_ACCESS
         {
             TOKEN_DUPLICATE = 0x0002,
             TOKEN_QUERY = 0x0008
