@@ -10,7 +10,7 @@ namespace Console_Launcher_App.Models
     {
         public string ActiveAccount { get; set; }
 
-        internal bool CanEditPositonSettings { get; set; }
+        internal bool CanEditPositionSettings { get; set; }
 
         public List<string> Roles
         {

@@ -32,7 +32,7 @@ namespace Console_Launcher_App.Services
         void CloseConnectionErrorWindow();
         void OpenSplashScreenWindow(ConnectionErrorViewModel viewModel);
         bool IsSplashScreenWindowOpen();
-        void CloseSplashSceenWindow();
+        void CloseSplashScreenWindow();
         /// <summary>
         /// Has no is-open query; in WindowService the PIN window is modal and needs the touch login
         /// window open.

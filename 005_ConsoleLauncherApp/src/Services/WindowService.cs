@@ -218,7 +218,7 @@ namespace Console_Launcher_App.Services
             return _splashScreenWindow != null;
         }
 
-        public void CloseSplashSceenWindow()
+        public void CloseSplashScreenWindow()
         {
             if (_splashScreenWindow != null)
             {
@@ -257,7 +257,7 @@ namespace Console_Launcher_App.Services
             CloseDesignSelectionWindow();
             ClosePinWindow();
             CloseConfigurationWindow();
-            CloseSplashSceenWindow();
+            CloseSplashScreenWindow();
         }
 
         #endregion

@@ -64,7 +64,7 @@ namespace Console_Launcher_App.ViewModel
             // Every reply from the client arrives through these seven events, and the handlers
             // below form the launcher's flow.
             _casClient.ClientConnectionStateChanged += CasClient_ClientConnectionStateChanged;
-            _casClient.ConnectionStateUpdateReceived += _casClient_ConnectionStateUpdateReceived;
+            _casClient.ConnectionStateUpdateReceived += CasClient_ConnectionStateUpdateReceived;
             _casClient.LauncherSettingsReceived += CasClient_LauncherSettingsReceived;
             _casClient.LoginResponseReceived += CasClient_LoginResponseReceived;
             _casClient.DesignListReceived += CasClient_DesignListReceived;
@@ -102,7 +102,7 @@ namespace Console_Launcher_App.ViewModel
                 {
                     if (_windowService.IsSplashScreenWindowOpen())
                     {
-                        _windowService.CloseSplashSceenWindow();
+                        _windowService.CloseSplashScreenWindow();
                     }
                     else
                     {
@@ -329,7 +329,7 @@ namespace Console_Launcher_App.ViewModel
             }
         }
 
-        private void _casClient_ConnectionStateUpdateReceived(object sender, ConnectionStateUpdateEventArgs e)
+        private void CasClient_ConnectionStateUpdateReceived(object sender, ConnectionStateUpdateEventArgs e)
         {
             if (e.Target == ConnectionStateSubscriptionTarget.Atlas)
             {
@@ -355,7 +355,7 @@ namespace Console_Launcher_App.ViewModel
         {
             // Roles and the edit flag are copied into the shared account for every result,
             // including failures.
-            _account.CanEditPositonSettings = e.CanEditPositionSettings;
+            _account.CanEditPositionSettings = e.CanEditPositionSettings;
             _account.Roles = e.Roles;
 
             switch (e.LoginResult)
