@@ -32,12 +32,11 @@ namespace Cyvavex.CAS.Common.ExtensionMethods
             // cancellation no longer touches tcs.
             using (cancellationToken.Register(o => ((TaskCompletionSource<bool>)o).TrySetResult(true), tcs))
             {
-                var firstFinished = task;
-                var first = await Task.WhenAny(task, tcs.Task);
+                var firstFinished = await Task.WhenAny(task, tcs.Task);
                 // WhenAny returns whichever task finished first. If that is not the original task,
                 // cancellation won and the caller gets OperationCanceledException carrying the
                 // token.
-                if (firstFinished != first)
+                if (firstFinished != task)
                     throw new OperationCanceledException(cancellationToken);
             }
 
