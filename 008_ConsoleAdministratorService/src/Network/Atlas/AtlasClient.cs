@@ -102,15 +102,7 @@ namespace ConsoleAdministratorService.Network.Atlas
                         else
                         {
                             // Unsuccessful connection attempt, retry after timeout
-                            using (var timeoutTask = 
-                                new CancellationTokenSource(TimeSpan.FromSeconds(10)))
-                            {
-                                var timeoutCompletionSource = 
-                                    new System.Threading.Tasks.TaskCompletionSource<bool>(
-                                        System.Threading.Tasks.TaskCreationOptions.RunContinuationsAsynchronously);
-                                using (timeoutTask.Token.Register(() => timeoutCompletionSource.TrySetResult(true)))
-                                    await System.Threading.Tasks.Task.WhenAny(timeoutCompletionSource.Task, _cancellation.Token.WhenCanceled());
-                            }
+                            await WaitBeforeRetry();
                         }
                     }
                 }
@@ -125,7 +117,7 @@ namespace ConsoleAdministratorService.Network.Atlas
                     Logger.Error(ex, ToString());
                     _client.Close();
                     _client = null;
-                    await System.Threading.Tasks.Task.WhenAny(System.Threading.Tasks.Task.Delay(TimeSpan.FromSeconds(10)), _cancellation.Token.WhenCanceled());
+                    await WaitBeforeRetry();
                 }
                 catch (InvalidOperationException ex)
                 {
@@ -148,6 +140,22 @@ namespace ConsoleAdministratorService.Network.Atlas
             _client?.Close();
             _client = null;
             return connectSuccess;
+        }
+
+        /// <summary>
+        /// Waits 10 seconds before the next connection attempt, or less when Close cancels.
+        /// </summary>
+        private async System.Threading.Tasks.Task WaitBeforeRetry()
+        {
+            using (var timeoutTask = 
+                new CancellationTokenSource(TimeSpan.FromSeconds(10)))
+            {
+                var timeoutCompletionSource = 
+                    new System.Threading.Tasks.TaskCompletionSource<bool>(
+                        System.Threading.Tasks.TaskCreationOptions.RunContinuationsAsynchronously);
+                using (timeoutTask.Token.Register(() => timeoutCompletionSource.TrySetResult(true)))
+                    await System.Threading.Tasks.Task.WhenAny(timeoutCompletionSource.Task, _cancellation.Token.WhenCanceled());
+            }
         }
 
         internal void Close()
